@@ -1,0 +1,101 @@
+using System;
+
+namespace DiscoFramework
+{
+    //Create a class called ApplicationEvent that inherits Event.
+    public class ApplicationEvent : Event
+    {
+        //Have a Data and a sequence member
+        //Override the toString to give a CSV formatted string.
+        private String _data1, _data2, _data3, _data4, _data5;
+        private string _messageTypeTag;
+
+        public ApplicationEvent()
+        {
+            this.Data1 = null;
+            this.Data2 = null;
+            this.Data3 = null;
+            this.Data4 = null;
+            this.Data5 = null;
+            // A sequence number of -1 means none, and ToString then uses the timestamp instead.
+            this.SequenceNumber = -1;
+            this.MessageTypeTag = null;
+        }
+
+        public String Data1
+        {
+            get { return _data1; }
+            set { _data1 = value; }
+        }
+        public String Data2
+        {
+            get { return _data2; }
+            set { _data2 = value; }
+        }
+        public String Data3
+        {
+            get { return _data3; }
+            set { _data3 = value; }
+        }
+        public String Data4
+        {
+            get { return _data4; }
+            set { _data4 = value; }
+        }
+        public String Data5
+        {
+            get { return _data5; }
+            set { _data5 = value; }
+        }
+
+        public string MessageTypeTag
+        {
+            get { return _messageTypeTag; }
+            set { _messageTypeTag = value; }
+        }
+
+        /// <summary>
+        /// Comma-separated output: the tag, the sequence number (or the binary timestamp when it is
+        /// -1), then the non-null Data fields; commas inside a field are not escaped.
+        /// </summary>
+        public override String ToString()
+        {
+            // Timestamp is parsed here, so an event whose timestamp was never set throws even with
+            // a sequence number.
+            Object myTimestamp = this.Timestamp;
+            String result = "";
+            if (true)
+            {
+                result = this.MessageTypeTag + "," + this.Timestamp.ToBinary();
+            }
+
+            if (this.SequenceNumber != -1)
+            {
+                result = this.MessageTypeTag + "," + this.SequenceNumber;
+            }
+            if (this.Data1 != null)
+            {
+                result += "," + this.Data1;
+            }
+            if (this.Data2 != null)
+            {
+                result += "," + this.Data2;
+            }
+            if (this.Data3 != null)
+            {
+                result += "," + this.Data3;
+            }
+            if (this.Data4 != null)
+            {
+                result += "," + this.Data4;
+            }
+            if (this.Data5 != null)
+            {
+                result += "," + this.Data5;
+            }
+
+            return result;
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace DiscoFramework
+{
+    /// <summary>
+    /// Handler signature for received commands, carrying CommandEventArgs to subscribers.
+    /// </summary>
+    public delegate void CommandReceivedEventHandler(object sender, CommandEventArgs e);
+}

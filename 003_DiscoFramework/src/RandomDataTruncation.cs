@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+
+namespace DiscoFramework
+{
+    /// <summary>
+    /// This is the class that implements the Random policy
+    /// </summary>
+    public class RandomDataTruncation : Compactor
+    {
+        EventQueue _evnts;
+        //These are needed to lock the critical sections
+        Semaphore semaphor = new Semaphore(1, 1);
+        /// <summary>
+        /// Constructor to use when instantiating from dynamic works
+        /// </summary>
+        public RandomDataTruncation(int startTime, int endTime)
+        {
+            Events = EventQueue.Instance;
+            TimeLine tm = new TimeLine(startTime, endTime);
+            Timeline = tm;
+        }
+        /// <summary>
+        /// Overriden compact to house the definition of how the actual compacting is done. 
+        /// </summary>
+        public override void Compact()
+        {
+            try
+            {
+                semaphor.WaitOne();
+                foreach (KeyValuePair<string, ReceiverInfo> eventList in Events.GetStoredEvents())
+                {
+                    int startIndex = 10, endIndex = -1, divideFactor = 4;
+                    List<Event> listOfElements = eventList.Value.EventList;
+                    // The list is split into four equal slices, and one event is taken from each.
+                    // With 20 events, each slice holds 5.
+                    int indexRangeToSelectElementFrom = listOfElements.Count / divideFactor;
+                    for (int i = 0; i < divideFactor; ++i)
+                    {
+                        // Random.Next excludes max, so for the first slice of 5 the index is drawn
+                        // from 0 to 3.
+                        int indexOfElementToRemove = RandomNumber(endIndex + 1, endIndex + indexRangeToSelectElementFrom);
+                        listOfElements.RemoveAt(indexOfElementToRemove);
+                        // Indexes are taken after earlier removals have already shifted the list
+                        // left by one.
+                        endIndex += indexRangeToSelectElementFrom;
+                    }
+                }
+                semaphor.Release();
+            }
+            catch
+            { semaphor.Release(); }
+        }
+        private int RandomNumber(int min, int max)
+        {
+            Random random = new Random();
+            return random.Next(min, max);
+        }
+    }
+}
