@@ -36,7 +36,7 @@ namespace CompactorPlugins
                     if (applicationEvents.MessageTypeTag.Contains("backspace"))
                     {
                         // Backspace
-                        chunkedEvent.Message.Remove(index);
+                        sbBrain.Remove(index, sbBrain.Length - index);
                     }
                     else if (index >= sbBrain.Length)
                     {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DiscoFramework;
 using System.Threading;
+using TelepointerApplication;
 
 namespace CompactorPlugins
 {

@@ -1,6 +1,11 @@
 namespace CompactorPlugins
 {
     /// <summary>
+    /// The kinds of object the use-case editor summary tells apart.
+    /// </summary>
+    public enum MessageType { None, WriteText, Highlight }
+
+    /// <summary>
     /// One shape, text or highlight tracked by the use-case editor summary; X/Y hold the latest
     /// position and oldX/oldY the first one seen.
     /// </summary>

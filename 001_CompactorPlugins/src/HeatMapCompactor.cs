@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using DiscoFramework;
+using TelepointerApplication;
 
 namespace CompactorPlugins
 {
@@ -149,6 +151,97 @@ namespace CompactorPlugins
                     break;
                 }
             }
+        }
+    }
+    /// <summary>
+    /// For each absent receiver, counts the telepointer positions queued for it into a heat map
+    /// of its own and leaves one "HeatMap:" event in their place, listing every cell hit so far as
+    /// "page-x-y-width-height-count-level", joined by '+'. Counts build up over the passes.
+    /// </summary>
+    public class HeatMap : Compactor
+    {
+        private Semaphore semaphor = new Semaphore(1, 1);
+        private int _width;
+        private int _height;
+        private int _division;
+        private SortedList<string, HeatMapData> _heatMaps = new SortedList<string, HeatMapData>();
+
+        public HeatMap(int width, int height, int division, int startTime, int endTime)
+        {
+            this.Events = EventQueue.Instance;
+            TimeLine timeline = new TimeLine(startTime, endTime);
+            this.Timeline = timeline;
+            _width = width;
+            _height = height;
+            _division = division;
+        }
+
+        public override void Compact()
+        {
+            semaphor.WaitOne();
+            try
+            {
+                foreach (KeyValuePair<string, ReceiverInfo> q in Events.GetStoredEvents())
+                {
+                    if (!q.Value.Disconnected)
+                        continue;
+                    if (!_heatMaps.ContainsKey(q.Key))
+                    {
+                        HeatMapData newHeatMap = new HeatMapData();
+                        newHeatMap.RegionWidth = _width;
+                        newHeatMap.RegionHeight = _height;
+                        newHeatMap.HeatMapDivision = _division;
+                        _heatMaps.Add(q.Key, newHeatMap);
+                    }
+                    HeatMapData heatMap = _heatMaps[q.Key];
+                    List<Event> elists = q.Value.EventList;
+                    Event previousHeatMapEvent = null;
+                    Event lastPointer = null;
+                    for (int i = 0; i < elists.Count; ++i)
+                    {
+                        Event element = elists[i];
+                        if (element.Message.StartsWith("HeatMap:"))
+                        {
+                            previousHeatMapEvent = element;
+                            continue;
+                        }
+                        if (!element.Message.Contains("Telepointer") && !element.Message.Contains("telepointer"))
+                            continue;
+                        ApplicationEvent pointer = DISCOFramework.Instance.FromingApplicationEventDiscoEvent(element.Message, false);
+                        int x, y, pageNumber = 0;
+                        if (!int.TryParse(pointer.Data1, out x) || !int.TryParse(pointer.Data2, out y)
+                            || (pointer.Data3 != null && !int.TryParse(pointer.Data3, out pageNumber)))
+                            continue;
+                        heatMap.AddToHeatMap(x, y, pageNumber);
+                        lastPointer = element;
+                        elists.RemoveAt(i);
+                        --i;
+                    }
+                    if (lastPointer == null)
+                        continue;
+
+                    Event heatMapEvent = new Event();
+                    heatMapEvent.Message = "HeatMap:";
+                    foreach (KeyValuePair<int, List<HeatMapDataUnit>> page in heatMap.HeatMapRegions)
+                    {
+                        foreach (HeatMapDataUnit unit in page.Value)
+                        {
+                            if (unit.Count > 0)
+                                heatMapEvent.Message += page.Key + "-" + unit.X + "-" + unit.Y + "-" + unit.Width + "-" + unit.Height + "-" + unit.Count + "-" + unit.ActivityLevel + "+";
+                        }
+                    }
+                    heatMapEvent.SenderName = lastPointer.SenderName;
+                    heatMapEvent.SenderIP = lastPointer.SenderIP;
+                    heatMapEvent.SequenceNumber = lastPointer.SequenceNumber;
+                    heatMapEvent.EventReceivedTime = lastPointer.EventReceivedTime;
+                    if (previousHeatMapEvent != null)
+                        elists.Remove(previousHeatMapEvent);
+                    elists.Add(heatMapEvent);
+                }
+            }
+            catch (Exception) { }
+
+            semaphor.Release();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace DiscoFramework
         
         public event ReplayEventHandler ReplayEvent;
 
-        public TimeFrame TimeFrame
+        public TimeLine TimeFrame
         {
             get;
             set;

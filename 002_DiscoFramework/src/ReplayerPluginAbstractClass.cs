@@ -1,5 +1,4 @@
 using System;
-using DiscoFramework.util;
 
 namespace DiscoFramework
 {
@@ -28,8 +27,8 @@ namespace DiscoFramework
             }
         }
 
-        private TimeFrame _timeframe;
-        public TimeFrame TimeFrame
+        private TimeLine _timeframe;
+        public TimeLine TimeFrame
         {
             get { return _timeframe; }
             set { _timeframe = value; }

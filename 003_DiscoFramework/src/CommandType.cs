@@ -27,6 +27,8 @@ namespace DiscoFramework
         // free command
         FreeCommand = 16,
 
-        ReconnectionMessageAck = 17
+        ReconnectionMessageAck = 17,
+
+        JoinGlobalTelepointerSession = 18
     }
 }

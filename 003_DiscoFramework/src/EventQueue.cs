@@ -117,7 +117,7 @@ namespace DiscoFramework
                 if (CalculationDone)
                 {
                     CalculationDone = true;
-                    foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents())
+                    foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents().ToList())
                     {
                         if (rcvInfo.Value.Disconnected)
                         {
@@ -353,7 +353,8 @@ namespace DiscoFramework
             if (compactdone)
             {
                 compactdone = false;
-                foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents())
+                // A copy is walked: a client that logs in during the pass adds a queue.
+                foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents().ToList())
                 {
                     if (rcvInfo.Value.Disconnected && Compactors != null)
                     {

@@ -95,6 +95,7 @@ namespace DiscoFramework
             cm.ServerIP = this.ServerIP;
             ClientManagerList.Instance.getClientManagerList().Add(cm);
             UpdateConsole("Connected.",cm.IP, cm.Port);
+            cm.StartReceiving();                                // Its login is handled only from here on.
         }
 
         public List<ClientManager> getClientManagerList()
@@ -473,7 +474,7 @@ namespace DiscoFramework
         {
             if (ClientManagerList.Instance.getClientManagerList() != null)
             {
-                foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+                foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
                 {
                     cm.Disconnect();
                 }

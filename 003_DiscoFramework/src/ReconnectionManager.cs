@@ -29,7 +29,7 @@ namespace DiscoFramework
             string toSendMessage = "";
             foreach (ClientManager c in ClientManagerList.Instance.getClientManagerList())
             {
-                if ((c.IP.Equals(cm.SenderIP)) && (cm.SenderName == c.ClientName))
+                if ((c.IP.Equals(cm.SenderIP)) && (cm.SenderName == c.ClientName || cm.SenderName == "latecomer"))
                 {
                     reConnectedClient = c;
                     break;

@@ -34,62 +34,54 @@ namespace DiscoFramework
                         List<Event> newList = new List<Event>();
                         DateTime firstMessageTime = System.DateTime.Now;
                         List<Event> elists = eventList.Value.EventList;
-                        List<Event> tempList = new List<Event>();
-                        foreach (Event element in elists)
-                        {
-                            tempList.Add(element);
-                        }
                         if (elists.Count > 0)
                             firstMessageTime = elists[0].EventReceivedTime;
-                        int sizeOfetime = elists.Count;
                         int currentIndex = 0;
                         int insertIndex = 0;
-                        bool rememberInsertPoint = true;
-                        for (; currentIndex < sizeOfetime; )
+                        // The last step, one past the end, closes the last window.
+                        for (; currentIndex <= elists.Count; )
                         {
-                            Event element = tempList[currentIndex];
-                            TimeSpan tspan = element.EventReceivedTime.Subtract(firstMessageTime);
-                            if (tspan.TotalSeconds <= AggrgationInterval && (element.Message.Contains("Telepointer") || element.Message.Contains("telepointer")))
+                            bool atEnd = currentIndex == elists.Count;
+                            Event element = atEnd ? null : elists[currentIndex];
+                            TimeSpan tspan = atEnd ? TimeSpan.Zero : element.EventReceivedTime.Subtract(firstMessageTime);
+                            if (atEnd || tspan.TotalSeconds > AggrgationInterval)
                             {
-                                if (rememberInsertPoint)
+                                if (newList.Count > 1)
                                 {
-                                    insertIndex = currentIndex;
-                                    rememberInsertPoint = false;
+                                    Event tempEvent = Aggregate(newList);
+                                    // The merged event takes the sender, sequence number and received
+                                    // time of the first event in its window.
+                                    tempEvent.SenderName = newList[0].SenderName;
+                                    tempEvent.SenderIP = newList[0].SenderIP;
+                                    tempEvent.SequenceNumber = newList[0].SequenceNumber;
+                                    tempEvent.EventReceivedTime = newList[0].EventReceivedTime;
+
+                                    // The merged event goes where the first event of its window was.
+                                    elists.Insert(insertIndex, tempEvent);
+                                    currentIndex++;
                                 }
+                                else if (newList.Count == 1)
+                                {
+                                    // A lone event goes back to its place.
+                                    elists.Insert(insertIndex, newList[0]);
+                                    currentIndex++;
+                                }
+                                newList.Clear();
+                                if (atEnd)
+                                    break;
+                                // The next window starts at this event, which is looked at again.
+                                firstMessageTime = element.EventReceivedTime;
+                            }
+                            else if (element.Message.Contains("Telepointer") || element.Message.Contains("telepointer"))
+                            {
+                                if (newList.Count == 0)
+                                    insertIndex = currentIndex;
                                 newList.Add(element);
-                                tempList.Remove(element);
-                                elists.Remove(element);
-                                currentIndex++;
+                                elists.RemoveAt(currentIndex);
                             }
                             else
                             {
                                 currentIndex++;
-                            }
-                            if (tspan.TotalSeconds > AggrgationInterval && newList.Count > 1)
-                            {
-                                Event tempEvent = Aggregate(newList);
-                                // The merged event takes the sender, sequence number and received
-                                // time of the first event in its window.
-                                tempEvent.SenderName = newList[0].SenderName;
-                                tempEvent.SenderIP = newList[0].SenderIP;
-                                tempEvent.SequenceNumber = newList[0].SequenceNumber;
-                                tempEvent.EventReceivedTime = newList[0].EventReceivedTime;
-
-                                // The index is rewound by the window size, because those events
-                                // were already removed from tempList.
-                                currentIndex -= newList.Count;
-                                firstMessageTime = tempList[currentIndex].EventReceivedTime;
-                                rememberInsertPoint = true;
-                                // The merged event goes where the first event of its window was.
-                                elists.Insert(insertIndex, tempEvent);
-                                newList.Clear();
-                                sizeOfetime = tempList.Count;
-                            }
-                            else if (tspan.TotalSeconds > AggrgationInterval && newList.Count == 1)
-                            {
-                                rememberInsertPoint = false;
-                                newList.Clear();
-                                firstMessageTime = tempList[currentIndex].EventReceivedTime;
                             }
                         }
                     }

@@ -13,8 +13,8 @@ namespace FreeSkectchingApp
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Creating the form also starts the network connection, so the server must be
-            // reachable from the start.
+            // The form connects to the server (its ServerIP setting) at Login > Signin, so it
+            // starts whether or not the server is reachable.
             Application.Run(new SketchingForm());
         }
     }

@@ -123,10 +123,9 @@ namespace FreeSkectchingApp
 
         public SketchingForm()
         {
-            IPAddress ServerIP = IPAddress.Parse("203.0.113.10");
+            IPAddress ServerIP = IPAddress.Parse(Properties.Settings.Default.ServerIP);
 
-            // Runs before InitializeComponent, so a connection event can fire before the controls
-            // exist.
+            // Sets the framework up without connecting; the connection starts at Login > Signin.
             StartDiscoTech(ServerIP);
 
             InitializeComponent();
@@ -201,8 +200,8 @@ namespace FreeSkectchingApp
                     int x2 = RandomRnd.Next(1, this.Size.Width);
                     int y2 = RandomRnd.Next(1, this.Size.Height);
 
-                    // Sent only to the server; the line appears locally once it comes back through
-                    // OnReplayEvents.
+                    // The server relays the line to the other clients only, so it is drawn here too.
+                    AddSketchData(x1, y1, x2, y2, _localClientName);
                     DISCOFramework.Instance.SendMessage("DrawingSketch", x1.ToString(), y1.ToString(), x2.ToString(), y2.ToString());
 
                     count++;
@@ -481,6 +480,11 @@ namespace FreeSkectchingApp
         private void SketchingForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             DISCOFramework.Instance.CloseDiscoTech();
+        }
+
+        private void exitToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            Close();
         }
 
         private void btnAutoLines_Click(object sender, EventArgs e)
