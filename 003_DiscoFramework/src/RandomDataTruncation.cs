@@ -43,9 +43,8 @@ namespace DiscoFramework
                         // Random.Next excludes max, so for the first slice of 5 the index is drawn
                         // from 0 to 3.
                         int indexOfElementToRemove = RandomNumber(endIndex + 1, endIndex + indexRangeToSelectElementFrom);
-                        listOfElements.RemoveAt(indexOfElementToRemove);
-                        // Indexes are taken after earlier removals have already shifted the list
-                        // left by one.
+                        // Each earlier removal has shifted this slice left by one.
+                        listOfElements.RemoveAt(indexOfElementToRemove - i);
                         endIndex += indexRangeToSelectElementFrom;
                     }
                 }

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using CompactorPlugins;
+using DiscoFramework;
+using Xunit;
+
+/// <summary>
+/// Each compactor on the server's event queue, called as the server's timer calls it.
+/// </summary>
+public class CompactorTests
+{
+    private int _sequenceNumber;
+
+    public CompactorTests()
+    {
+        EventQueue.Instance.GetStoredEvents().Clear();
+    }
+
+    private Event Ev(string message, double secondsAgo = 0, string sender = "ann")
+    {
+        Event e = new Event(message, ++_sequenceNumber, DateTime.Now.AddSeconds(-secondsAgo));
+        e.SenderName = sender;
+        e.SenderIP = IPAddress.Loopback;
+        return e;
+    }
+
+    private static string Meta(string tag, params object[] data)
+    {
+        return tag + "," + DateTime.Now.ToBinary() + string.Concat(data.Select(d => "," + d));
+    }
+
+    private static List<Event> Receiver(string name, bool absent, params Event[] events)
+    {
+        ReceiverInfo info = new ReceiverInfo();
+        info.Disconnected = absent;
+        info.EventList.AddRange(events);
+        EventQueue.Instance.GetStoredEvents().Add(name, info);
+        return info.EventList;
+    }
+
+    [Fact]
+    public void AgedDataTruncation_drops_the_aged_events_of_its_message_type()
+    {
+        Event agedPointer = Ev(Meta("TelepointerAwareness", 1, 1), 90);
+        Event agedStroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2), 90);
+        Event freshPointer = Ev(Meta("TelepointerAwareness", 2, 2), 10);
+        List<Event> queue = Receiver("bob", true, agedPointer, agedStroke, freshPointer);
+
+        new AgedDataTruncation(60, "Telepointer", 0, 120).Compact();
+
+        Assert.Equal(new[] { agedStroke, freshPointer }, queue);
+    }
+
+    [Fact]
+    public void AllButLatestDataTruncation_keeps_the_latest_events_only()
+    {
+        Event[] events = Enumerable.Range(0, 5).Select(i => Ev("Chat:" + i)).ToArray();
+        List<Event> queue = Receiver("bob", true, events);
+
+        new AllButLatestDataTruncation(3, 0, 100).Compact();
+
+        Assert.Equal(events.Skip(2), queue);
+    }
+
+    [Fact]
+    public void RandomDataTruncation_takes_one_event_out_of_each_quarter()
+    {
+        Event[] events = Enumerable.Range(0, 20).Select(i => Ev("Chat:" + i)).ToArray();
+        List<Event> queue = Receiver("bob", true, events);
+
+        new RandomDataTruncation(0, 100).Compact();
+
+        Assert.Equal(16, queue.Count);
+        Assert.Equal(events.Where(queue.Contains), queue);
+    }
+
+    [Fact]
+    public void AwarenessDataTruncation_drops_awareness_for_absent_receivers_only()
+    {
+        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
+        List<Event> absent = Receiver("bob", true, Ev(Meta("TelepointerAwareness", 1, 1)), stroke, Ev("typing awareness"));
+        Event present = Ev(Meta("TelepointerAwareness", 1, 1));
+        List<Event> connected = Receiver("cid", false, present);
+
+        new AwarenessDataTruncation(0, 100).Compact();
+
+        Assert.Equal(new[] { stroke }, absent);
+        Assert.Equal(new[] { present }, connected);
+    }
+
+    [Fact]
+    public void CharsChunkingCompactor_rebuilds_the_typed_text_up_to_the_return_key()
+    {
+        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
+        List<Event> queue = Receiver("bob", true,
+            Ev(Meta("KeyAwareness", "h", 0)), Ev(Meta("KeyAwareness", "e", 1)), Ev(Meta("KeyAwareness", "y", 2)),
+            Ev(Meta("backspaceAwareness", "", 2)), stroke, Ev(Meta("KeyAwareness", "a", 2)), Ev(Meta("KeyAwareness", "\r", 3)));
+
+        new CharsChunkingCompactor(0, 100).Compact();
+
+        Assert.Equal(2, queue.Count);
+        Assert.Same(stroke, queue[0]);
+        ApplicationEvent chunk = DISCOFramework.Instance.FromingApplicationEventDiscoEvent(queue[1].Message, false);
+        Assert.Equal("ChunkedMessage", chunk.MessageTypeTag);
+        Assert.Equal("hea\r", chunk.Data1);
+    }
+
+    [Fact]
+    public void ChatFrequencyCompactor_leaves_one_summary_of_each_senders_chat_activity()
+    {
+        List<Event> queue = Receiver("bob", true,
+            Ev(Meta("TransactionalMessage", "hi")), Ev(Meta("TransactionalMessage", "so")), Ev(Meta("TransactionalMessage", "ok")),
+            Ev(Meta("TransactionalMessage", "yo"), 0, "dan"), Ev(Meta("DrawingSketch", 1, 1, 2, 2), 0, "eve"));
+
+        new ChatFrequencyCompactor().Compact();
+
+        Assert.Equal(new[] { "ChatFrequency:ann-Medium+dan-Low" }, queue.Select(e => e.Message));
+    }
+
+    [Fact]
+    public void UseCaseEditorAggregateToStateCompactor_folds_the_editor_changes_into_one_summary()
+    {
+        Event chat = Ev("Chat:hi");
+        List<Event> queue = Receiver("bob", true,
+            Ev("remoteTextMessage:hello,10,20"), chat, Ev("SelectMovingSymbols:5,5"), Ev("DropMovingSymbols:50,60"), Ev("Highlight:1,2,3,4"));
+
+        new UseCaseEditorAggregateToStateCompactor().Compact();
+
+        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-hello,10,20,10,20+MovingSymbols-5,5,50,60+Highlight-1,2,3,4+" },
+            queue.Select(e => e.Message));
+    }
+
+    [Fact]
+    public void BitMapCompactor_draws_the_strokes_into_one_state_image_that_later_strokes_replace()
+    {
+        BitMapCompactor compactor = new BitMapCompactor(100, 100, 0, 100);
+        List<Event> queue = Receiver("bob", true, Ev(Meta("DrawingSketch", 10, 50, 90, 50)), Ev("Chat:hi"));
+
+        compactor.Compact();
+        queue.Add(Ev(Meta("DrawingSketch", 50, 10, 50, 40)));
+        compactor.Compact();
+
+        Assert.Equal("Chat:hi", queue[0].Message);
+        Assert.Equal(2, queue.Count);
+        string[] state = queue[1].Message.Split(',');
+        Assert.Equal("AggregateToState", state[0]);
+        using (Bitmap image = new Bitmap(new MemoryStream(Convert.FromBase64String(state[2]))))
+        {
+            Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(30, 50).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(50, 20).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), image.GetPixel(20, 20).ToArgb());
+        }
+    }
+
+    [Fact]
+    public void TelepointerAggregatingCompactor_folds_each_windows_pointers_into_the_last_position()
+    {
+        Event[] first = { Ev(Meta("TelepointerAwareness", 1, 1), 60), Ev(Meta("TelepointerAwareness", 2, 2), 60) };
+        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2), 60);
+        Event lastOfFirst = Ev(Meta("TelepointerAwareness", 3, 3), 60);
+        Event[] second = { Ev(Meta("TelepointerAwareness", 4, 4), 50), Ev(Meta("TelepointerAwareness", 5, 5), 50), Ev(Meta("TelepointerAwareness", 6, 6), 50) };
+        Event lone = Ev(Meta("TelepointerAwareness", 7, 7), 30);
+        List<Event> queue = Receiver("bob", true, first.Concat(new[] { stroke, lastOfFirst }).Concat(second).Concat(new[] { lone }).ToArray());
+
+        new TelepointerAggregatingCompactor(5, 121, 600).Compact();
+
+        Assert.Equal(new[] { lastOfFirst.Message, stroke.Message, second[2].Message, lone.Message }, queue.Select(e => e.Message));
+        Assert.Equal(first[0].SequenceNumber, queue[0].SequenceNumber);
+        Assert.Equal(second[0].SequenceNumber, queue[2].SequenceNumber);
+        Assert.Same(lone, queue[3]);
+    }
+
+    [Fact]
+    public void HeatMap_counts_the_pointers_of_absent_receivers_into_one_heat_map_event_over_the_passes()
+    {
+        HeatMap compactor = new HeatMap(100, 100, 2, 601, 432000);
+        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
+        List<Event> queue = Receiver("bob", true,
+            Ev(Meta("TelepointerAwareness", 10, 10)), stroke, Ev(Meta("TelepointerAwareness", 20, 20)), Ev(Meta("TelepointerAwareness", 60, 70, 1)));
+        Event present = Ev(Meta("TelepointerAwareness", 10, 10));
+        List<Event> connected = Receiver("cid", false, present);
+
+        compactor.Compact();
+        queue.Add(Ev(Meta("TelepointerAwareness", 30, 40)));
+        compactor.Compact();
+
+        Assert.Equal(new[] { stroke.Message, "HeatMap:0-0-0-50-50-3-Low+1-50-50-50-50-1-Low+" }, queue.Select(e => e.Message));
+        Assert.Equal(new[] { present }, connected);
+    }
+}
