@@ -35,6 +35,7 @@ public class ClientTests
         ToolStripMenuItem login = (ToolStripMenuItem)Form.MainMenuStrip.Items[0];
         Assert.Equal("Login", login.Text);
         Assert.Equal(new[] { "Signin", "Exit" }, login.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
+        Assert.Equal(IPAddress.Parse("127.0.0.1"), SketchClient.ConfiguredServer);
         Assert.False(DISCOFramework.Instance.Connected);
     }
 
@@ -71,8 +72,8 @@ public class ClientTests
     {
         using (Peer pen = TestServer.LoggedIn("pen14"))
         {
-            SketchClient.Call("SketchingForm_MouseDown", Form, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
-            SketchClient.Call("SketchingForm_MouseMove", Form, new MouseEventArgs(MouseButtons.Left, 0, 200, 100, 0));
+            SketchClient.Call("OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+            SketchClient.Call("OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 200, 100, 0));
 
             Assert.True(SketchClient.AllBlue(new Point(150, 100)));
             Command stroke = pen.WaitFor(CommandType.Message);
@@ -129,7 +130,7 @@ public class ClientTests
     {
         using (Peer pen = TestServer.LoggedIn("pen17"))
         {
-            SketchClient.Call("btnDisconnect_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnDisconnect");
             Assert.True(Wait.Until(() => TestServer.Queue("sketcher").Disconnected));
             Assert.False(DISCOFramework.Instance.Connected);
             Point[] missed = Enumerable.Range(0, 35).Select(i => new Point(650, 420 + 5 * i)).ToArray();
@@ -139,19 +140,19 @@ public class ClientTests
             int replayedByPlugin = 0;
             DISCOFramework.Instance.ReplayerObj.ReplayerPlugins[0].ReplayEvent += (s, e) => Interlocked.Increment(ref replayedByPlugin);
 
-            SketchClient.Call("btnReconnect_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnReconnect");
             Assert.True(Wait.Until(() => SketchClient.AllBlue(missed), 30));
             Assert.True(replayedByPlugin >= 35);
             Assert.True(Wait.Until(() => !TestServer.Manager("sketcher").ReconnectionAck));
 
-            SketchClient.Call("btnDisconnect_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnDisconnect");
             Assert.True(Wait.Until(() => TestServer.Queue("sketcher").Disconnected));
             pen.Send(CommandType.Message, Peer.Meta("DrawingSketch", 10, 300, 300, 300));
             Assert.True(Wait.Until(() => TestServer.Queue("sketcher").EventList.Count == 1));
             TestServer.Queue("sketcher").DisconnectionTime = DateTime.Now.AddSeconds(-130);
             Assert.True(Wait.Until(() => TestServer.Queue("sketcher").EventList.Any(e => e.Message.StartsWith("AggregateToState")), 25));
 
-            SketchClient.Call("btnReconnect_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnReconnect");
             PictureBox picture = SketchClient.Field<PictureBox>("pictureBox1");
             Assert.True(Wait.Until(() => picture.Image != null && picture.Image.Width == 500));
         }
@@ -260,20 +261,20 @@ public class ClientTests
     {
         using (Peer pen = TestServer.LoggedIn("pen18"))
         {
-            SketchClient.Call("btnClrWindow_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnClrWindow");
             Assert.Empty(SketchClient.Field<SketchingData>("_Sketches").Sketches);
             using (Bitmap painted = SketchClient.Painted())
                 Assert.Equal(Color.White.ToArgb(), painted.GetPixel(150, 100).ToArgb());
             Assert.Empty(pen.Received(CommandType.Message));
 
-            SketchClient.Call("btnAutoLines_Click", Form, EventArgs.Empty);
+            SketchClient.Click("btnAutoLines");
             Command line = pen.WaitFor(CommandType.Message, c => c.MetaData.StartsWith("DrawingSketch"));
             Assert.NotNull(line);
             Assert.Equal("sketcher", line.SenderName);
             string[] fields = line.MetaData.Split(',');
             Assert.True(SketchClient.AllBlue(new Point(int.Parse(fields[2]), int.Parse(fields[3]))));
 
-            SketchClient.Call("exitToolStripMenuItem_Click", Form, EventArgs.Empty);
+            SketchClient.Click("exitToolStripMenuItem");
             Assert.True(Wait.Until(() => Form.IsDisposed));
         }
     }

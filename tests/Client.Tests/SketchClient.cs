@@ -21,6 +21,7 @@ using Xunit.Sdk;
 public static class SketchClient
 {
     public static readonly SketchingForm Form;
+    public static readonly IPAddress ConfiguredServer;
 
     static SketchClient()
     {
@@ -32,6 +33,7 @@ public static class SketchClient
         ui.Start();
         Assert.True(Wait.Until(() => Application.OpenForms.Count > 0 && Application.OpenForms[0].Visible));
         Form = (SketchingForm)Application.OpenForms[0];
+        ConfiguredServer = NetworkEndPoint.Instance.ServerIP;
         PointAt(port);
     }
 
@@ -47,6 +49,13 @@ public static class SketchClient
         Form.Invoke(new Action(() => method.Invoke(Form, args)));
     }
 
+    /// <summary>Clicks one of the form's buttons or menu items, as a user would.</summary>
+    public static void Click(string control)
+    {
+        object clickable = Field<object>(control);
+        Form.Invoke(new Action(() => clickable.GetType().GetMethod("PerformClick").Invoke(clickable, null)));
+    }
+
     public static T Field<T>(string name)
     {
         return (T)typeof(SketchingForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
@@ -59,7 +68,7 @@ public static class SketchClient
         using (Graphics g = Graphics.FromImage(bitmap))
         {
             g.Clear(Color.White);
-            Call("SketchingForm_Paint", Form, new PaintEventArgs(g, new Rectangle(0, 0, 1200, 900)));
+            Call("OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, 1200, 900)));
         }
         return bitmap;
     }
@@ -81,8 +90,8 @@ public static class SketchClient
     /// <summary>Login > Signin, typing the name into the input box.</summary>
     public static void SignIn(string name)
     {
-        MethodInfo signin = typeof(SketchingForm).GetMethod("signupToolStripMenuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic);
-        Form.BeginInvoke(new Action(() => signin.Invoke(Form, new object[] { Form, EventArgs.Empty })));
+        ToolStripMenuItem signin = Field<ToolStripMenuItem>("signupToolStripMenuItem");
+        Form.BeginInvoke(new Action(signin.PerformClick));
         Form box = Dialog();
         Assert.NotNull(box);
         box.Invoke(new Action(() =>
