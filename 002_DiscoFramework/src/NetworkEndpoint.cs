@@ -174,19 +174,9 @@ namespace DiscoFramework
         {
             TcpClient client = (TcpClient)e.Argument;
             NetworkStream stream = client.GetStream();
-            while (true)
+            Command cmd;
+            while ((cmd = Command.ReadFrom(stream)) != null)
             {
-                Command cmd;
-                try
-                {
-                    cmd = Command.ReadFrom(stream);
-                }
-                catch (Exception)
-                {
-                    cmd = null;
-                }
-                if (cmd == null)
-                    break;
                 try
                 {
                     OnCommandReceived(cmd);

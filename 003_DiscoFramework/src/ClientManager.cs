@@ -126,19 +126,9 @@ namespace DiscoFramework
         /// </summary>
         private void StartReceive(object sender, DoWorkEventArgs e)
         {
-            while (true)
+            Command cmd;
+            while ((cmd = Command.ReadFrom(_networkStream)) != null)
             {
-                Command cmd;
-                try
-                {
-                    cmd = Command.ReadFrom(_networkStream);
-                }
-                catch (Exception)
-                {
-                    cmd = null;
-                }
-                if (cmd == null)
-                    break;
                 try
                 {
                     OnCommandReceived(cmd);

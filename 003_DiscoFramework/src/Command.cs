@@ -87,7 +87,7 @@ namespace DiscoFramework
         }
 
         /// <summary>
-        /// Reads the next command from the stream; null when the stream has ended.
+        /// Reads the next command from the stream; null when the stream has ended or broken.
         /// </summary>
         public static Command ReadFrom(Stream stream)
         {
@@ -104,7 +104,11 @@ namespace DiscoFramework
                 cmd.TimeStamp = DateTime.FromBinary(reader.ReadInt64());
                 return cmd;
             }
-            catch (EndOfStreamException)
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (ObjectDisposedException)
             {
                 return null;
             }

@@ -82,16 +82,11 @@ public class Peer : IDisposable
 
     private void Receive()
     {
-        try
-        {
-            Command cmd;
-            while ((cmd = Command.ReadFrom(_client.GetStream())) != null)
-                lock (_received)
-                    _received.Add(cmd);
-        }
-        catch (Exception)
-        {
-        }
+        NetworkStream stream = _client.GetStream();
+        Command cmd;
+        while ((cmd = Command.ReadFrom(stream)) != null)
+            lock (_received)
+                _received.Add(cmd);
         Ended = true;
     }
 
