@@ -164,8 +164,9 @@ namespace DiscoFramework
 
         private void On_ClientDisconnected(object sender, ClientEventArgs e)
         {
+            // The manager keeps the address: a socket reset by its client can no longer tell it.
             if (RemoveClientManager(e.SenderName))
-                UpdateConsole("Disconnected.", e.IP, e.Port);           // Adding into the list of disconnected clients
+                UpdateConsole("Disconnected.", ((ClientManager)sender).IP, ((ClientManager)sender).Port);           // Adding into the list of disconnected clients
                                                                         // don't call these methods in remove, since remove
                                                                         // gets called by CheckForAbnormalDC too.
             _disConnectedClientNames.Add(e.SenderName);
