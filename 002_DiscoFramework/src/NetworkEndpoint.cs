@@ -46,7 +46,6 @@ namespace DiscoFramework
     {
         private static NetworkEndPoint instance;
         private TcpClient _client;
-        private NetworkStream _stream;
         private object _sendLock = new object();
         private IPAddress _serverIP;
         private int _serverPort;
@@ -126,7 +125,6 @@ namespace DiscoFramework
             lock (_sendLock)
             {
                 _ip = ((IPEndPoint)client.Client.LocalEndPoint).Address;
-                _stream = client.GetStream();
                 _client = client;
             }
             BackgroundWorker receiver = new BackgroundWorker();
@@ -162,7 +160,7 @@ namespace DiscoFramework
                     return;
                 try
                 {
-                    cmd.WriteTo(_stream);
+                    cmd.WriteTo(_client.GetStream());
                 }
                 catch (Exception)
                 {

@@ -28,11 +28,6 @@ public class CompactorTests
         return e;
     }
 
-    private static string Meta(string tag, params object[] data)
-    {
-        return tag + "," + DateTime.Now.ToBinary() + string.Concat(data.Select(d => "," + d));
-    }
-
     private static List<Event> Receiver(string name, bool absent, params Event[] events)
     {
         ReceiverInfo info = new ReceiverInfo();
@@ -45,9 +40,9 @@ public class CompactorTests
     [Fact]
     public void AgedDataTruncation_drops_the_aged_events_of_its_message_type()
     {
-        Event agedPointer = Ev(Meta("TelepointerAwareness", 1, 1), 90);
-        Event agedStroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2), 90);
-        Event freshPointer = Ev(Meta("TelepointerAwareness", 2, 2), 10);
+        Event agedPointer = Ev(Peer.Meta("TelepointerAwareness", 1, 1), 90);
+        Event agedStroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2), 90);
+        Event freshPointer = Ev(Peer.Meta("TelepointerAwareness", 2, 2), 10);
         List<Event> queue = Receiver("bob", true, agedPointer, agedStroke, freshPointer);
 
         new AgedDataTruncation(60, "Telepointer", 0, 120).Compact();
@@ -81,9 +76,9 @@ public class CompactorTests
     [Fact]
     public void AwarenessDataTruncation_drops_awareness_for_absent_receivers_only()
     {
-        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
-        List<Event> absent = Receiver("bob", true, Ev(Meta("TelepointerAwareness", 1, 1)), stroke, Ev("typing awareness"));
-        Event present = Ev(Meta("TelepointerAwareness", 1, 1));
+        Event stroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2));
+        List<Event> absent = Receiver("bob", true, Ev(Peer.Meta("TelepointerAwareness", 1, 1)), stroke, Ev("typing awareness"));
+        Event present = Ev(Peer.Meta("TelepointerAwareness", 1, 1));
         List<Event> connected = Receiver("cid", false, present);
 
         new AwarenessDataTruncation(0, 100).Compact();
@@ -95,10 +90,10 @@ public class CompactorTests
     [Fact]
     public void CharsChunkingCompactor_rebuilds_the_typed_text_up_to_the_return_key()
     {
-        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
+        Event stroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2));
         List<Event> queue = Receiver("bob", true,
-            Ev(Meta("KeyAwareness", "h", 0)), Ev(Meta("KeyAwareness", "e", 1)), Ev(Meta("KeyAwareness", "y", 2)),
-            Ev(Meta("backspaceAwareness", "", 2)), stroke, Ev(Meta("KeyAwareness", "a", 2)), Ev(Meta("KeyAwareness", "\r", 3)));
+            Ev(Peer.Meta("KeyAwareness", "h", 0)), Ev(Peer.Meta("KeyAwareness", "e", 1)), Ev(Peer.Meta("KeyAwareness", "y", 2)),
+            Ev(Peer.Meta("backspaceAwareness", "", 2)), stroke, Ev(Peer.Meta("KeyAwareness", "a", 2)), Ev(Peer.Meta("KeyAwareness", "\r", 3)));
 
         new CharsChunkingCompactor(0, 100).Compact();
 
@@ -113,8 +108,8 @@ public class CompactorTests
     public void ChatFrequencyCompactor_leaves_one_summary_of_each_senders_chat_activity()
     {
         List<Event> queue = Receiver("bob", true,
-            Ev(Meta("TransactionalMessage", "hi")), Ev(Meta("TransactionalMessage", "so")), Ev(Meta("TransactionalMessage", "ok")),
-            Ev(Meta("TransactionalMessage", "yo"), 0, "dan"), Ev(Meta("DrawingSketch", 1, 1, 2, 2), 0, "eve"));
+            Ev(Peer.Meta("TransactionalMessage", "hi")), Ev(Peer.Meta("TransactionalMessage", "so")), Ev(Peer.Meta("TransactionalMessage", "ok")),
+            Ev(Peer.Meta("TransactionalMessage", "yo"), 0, "dan"), Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2), 0, "eve"));
 
         new ChatFrequencyCompactor().Compact();
 
@@ -138,10 +133,10 @@ public class CompactorTests
     public void BitMapCompactor_draws_the_strokes_into_one_state_image_that_later_strokes_replace()
     {
         BitMapCompactor compactor = new BitMapCompactor(100, 100, 0, 100);
-        List<Event> queue = Receiver("bob", true, Ev(Meta("DrawingSketch", 10, 50, 90, 50)), Ev("Chat:hi"));
+        List<Event> queue = Receiver("bob", true, Ev(Peer.Meta("DrawingSketch", 10, 50, 90, 50)), Ev("Chat:hi"));
 
         compactor.Compact();
-        queue.Add(Ev(Meta("DrawingSketch", 50, 10, 50, 40)));
+        queue.Add(Ev(Peer.Meta("DrawingSketch", 50, 10, 50, 40)));
         compactor.Compact();
 
         Assert.Equal("Chat:hi", queue[0].Message);
@@ -159,11 +154,11 @@ public class CompactorTests
     [Fact]
     public void TelepointerAggregatingCompactor_folds_each_windows_pointers_into_the_last_position()
     {
-        Event[] first = { Ev(Meta("TelepointerAwareness", 1, 1), 60), Ev(Meta("TelepointerAwareness", 2, 2), 60) };
-        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2), 60);
-        Event lastOfFirst = Ev(Meta("TelepointerAwareness", 3, 3), 60);
-        Event[] second = { Ev(Meta("TelepointerAwareness", 4, 4), 50), Ev(Meta("TelepointerAwareness", 5, 5), 50), Ev(Meta("TelepointerAwareness", 6, 6), 50) };
-        Event lone = Ev(Meta("TelepointerAwareness", 7, 7), 30);
+        Event[] first = { Ev(Peer.Meta("TelepointerAwareness", 1, 1), 60), Ev(Peer.Meta("TelepointerAwareness", 2, 2), 60) };
+        Event stroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2), 60);
+        Event lastOfFirst = Ev(Peer.Meta("TelepointerAwareness", 3, 3), 60);
+        Event[] second = { Ev(Peer.Meta("TelepointerAwareness", 4, 4), 50), Ev(Peer.Meta("TelepointerAwareness", 5, 5), 50), Ev(Peer.Meta("TelepointerAwareness", 6, 6), 50) };
+        Event lone = Ev(Peer.Meta("TelepointerAwareness", 7, 7), 30);
         List<Event> queue = Receiver("bob", true, first.Concat(new[] { stroke, lastOfFirst }).Concat(second).Concat(new[] { lone }).ToArray());
 
         new TelepointerAggregatingCompactor(5, 121, 600).Compact();
@@ -178,14 +173,14 @@ public class CompactorTests
     public void HeatMap_counts_the_pointers_of_absent_receivers_into_one_heat_map_event_over_the_passes()
     {
         HeatMap compactor = new HeatMap(100, 100, 2, 601, 432000);
-        Event stroke = Ev(Meta("DrawingSketch", 1, 1, 2, 2));
+        Event stroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2));
         List<Event> queue = Receiver("bob", true,
-            Ev(Meta("TelepointerAwareness", 10, 10)), stroke, Ev(Meta("TelepointerAwareness", 20, 20)), Ev(Meta("TelepointerAwareness", 60, 70, 1)));
-        Event present = Ev(Meta("TelepointerAwareness", 10, 10));
+            Ev(Peer.Meta("TelepointerAwareness", 10, 10)), stroke, Ev(Peer.Meta("TelepointerAwareness", 20, 20)), Ev(Peer.Meta("TelepointerAwareness", 60, 70, 1)));
+        Event present = Ev(Peer.Meta("TelepointerAwareness", 10, 10));
         List<Event> connected = Receiver("cid", false, present);
 
         compactor.Compact();
-        queue.Add(Ev(Meta("TelepointerAwareness", 30, 40)));
+        queue.Add(Ev(Peer.Meta("TelepointerAwareness", 30, 40)));
         compactor.Compact();
 
         Assert.Equal(new[] { stroke.Message, "HeatMap:0-0-0-50-50-3-Low+1-50-50-50-50-1-Low+" }, queue.Select(e => e.Message));
