@@ -35,6 +35,9 @@ namespace DiscoFramework
                 {
                     int startIndex = 10, endIndex = -1, divideFactor = 4;
                     List<Event> listOfElements = eventList.Value.EventList;
+                    // A queue too short for four slices is left as it is.
+                    if (listOfElements.Count < divideFactor)
+                        continue;
                     // The list is split into four equal slices, and one event is taken from each.
                     // With 20 events, each slice holds 5.
                     int indexRangeToSelectElementFrom = listOfElements.Count / divideFactor;

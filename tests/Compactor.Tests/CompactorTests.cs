@@ -62,8 +62,10 @@ public class CompactorTests
     }
 
     [Fact]
-    public void RandomDataTruncation_takes_one_event_out_of_each_quarter()
+    public void RandomDataTruncation_takes_one_event_out_of_each_quarter_past_a_queue_too_short_to_split()
     {
+        // The sender's own queue, empty and sorted first, as on the server.
+        Receiver("alice", false);
         Event[] events = Enumerable.Range(0, 20).Select(i => Ev("Chat:" + i)).ToArray();
         List<Event> queue = Receiver("bob", true, events);
 
