@@ -27,8 +27,8 @@ namespace CompactorPlugins
         public override Event AggregateToState(List<Event> events)
         {
             bool isInList = false; 
-            // The list is rebuilt from scratch on each call, so only the events passed in count
-            // toward the state.
+            // The list is rebuilt on each call from the events passed in, among them the
+            // SummaryState of an earlier pass.
             DrawingObjectList.Clear();
             
             bool isFirstMovingMessage = true;
@@ -199,6 +199,42 @@ namespace CompactorPlugins
                         DrawingObjectList[index].oldX = oldX;
                         DrawingObjectList[index].oldY = oldY;
                         
+                    }
+                }
+                // The summary of an earlier pass is read back in the layout written below, so the
+                // newer events of this batch apply on top of it.
+                else if (mesageSplitArray[0].Contains("SummaryState"))
+                {
+                    foreach (string piece in mesageSplitArray[1].Split(new char[] { '+' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        // 0: remoteTextMessage, Highlight or MovingSymbols
+                        // 1: its fields
+                        string[] pieceSplitArray = piece.Split(new char[] { '-' }, 2);
+                        string[] fields = pieceSplitArray[1].Split(new char[] { ',' });
+                        if (pieceSplitArray[0] == "remoteTextMessage")
+                        {
+                            // String, oldX, oldY, x, y
+                            DrawingObjectList.Add(newDrawingObject = new DrawingObject(int.Parse(fields[3]), int.Parse(fields[4]), MessageType.WriteText));
+                            newDrawingObject.drawingString = fields[0];
+                            newDrawingObject.oldX = int.Parse(fields[1]);
+                            newDrawingObject.oldY = int.Parse(fields[2]);
+                        }
+                        else if (pieceSplitArray[0] == "Highlight")
+                        {
+                            // x, y, oldX, oldY
+                            DrawingObjectList.Add(newDrawingObject = new DrawingObject(int.Parse(fields[0]), int.Parse(fields[1]), MessageType.Highlight));
+                            newDrawingObject.oldX = int.Parse(fields[2]);
+                            newDrawingObject.oldY = int.Parse(fields[3]);
+                        }
+                        else
+                        {
+                            // oldX, oldY, x, y and the already drawn string, if any
+                            DrawingObjectList.Add(newDrawingObject = new DrawingObject(int.Parse(fields[2]), int.Parse(fields[3]), MessageType.None));
+                            newDrawingObject.oldX = int.Parse(fields[0]);
+                            newDrawingObject.oldY = int.Parse(fields[1]);
+                            if (fields.Length == 5)
+                                newDrawingObject.drawingString = fields[4];
+                        }
                     }
                 }
             }

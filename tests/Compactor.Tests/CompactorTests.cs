@@ -119,15 +119,19 @@ public class CompactorTests
     }
 
     [Fact]
-    public void UseCaseEditorAggregateToStateCompactor_folds_the_editor_changes_into_one_summary()
+    public void UseCaseEditorAggregateToStateCompactor_folds_the_editor_changes_into_one_summary_that_the_next_pass_builds_on()
     {
-        Event chat = Ev("Chat:hi");
+        UseCaseEditorAggregateToStateCompactor compactor = new UseCaseEditorAggregateToStateCompactor();
         List<Event> queue = Receiver("bob", true,
-            Ev("remoteTextMessage:hello,10,20"), chat, Ev("SelectMovingSymbols:5,5"), Ev("DropMovingSymbols:50,60"), Ev("Highlight:1,2,3,4"));
+            Ev("remoteTextMessage:hello,10,20"), Ev("Chat:hi"), Ev("SelectMovingSymbols:5,5,box"), Ev("DropMovingSymbols:50,60"), Ev("Highlight:1,2,3,4"));
 
-        new UseCaseEditorAggregateToStateCompactor().Compact();
+        compactor.Compact();
+        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-hello,10,20,10,20+MovingSymbols-5,5,50,60,box+Highlight-1,2,3,4+" },
+            queue.Select(e => e.Message));
+        queue.AddRange(new[] { Ev("Highlight:30,40,10,20"), Ev("remoteTextMessage:world,10,20") });
+        compactor.Compact();
 
-        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-hello,10,20,10,20+MovingSymbols-5,5,50,60+Highlight-1,2,3,4+" },
+        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-world,10,20,10,20+MovingSymbols-5,5,50,60,box+Highlight-1,2,3,4+Highlight-30,40,10,20+" },
             queue.Select(e => e.Message));
     }
 
