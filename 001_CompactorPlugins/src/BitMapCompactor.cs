@@ -52,7 +52,8 @@ namespace CompactorPlugins
                         int yStartingPosition = System.Convert.ToInt32(ev.Data2);
                         int wigthPosition = System.Convert.ToInt32(ev.Data3);
                         int heigthPosition = System.Convert.ToInt32(ev.Data4);
-                        g.DrawLine(new Pen(Color.Blue), xStartingPosition, yStartingPosition, wigthPosition, heigthPosition);
+                        using (Pen pen = new Pen(Color.Blue))
+                            g.DrawLine(pen, xStartingPosition, yStartingPosition, wigthPosition, heigthPosition);
                     }
                 }
               

@@ -130,9 +130,9 @@ namespace CompactorPlugins
                 int yMin = unit.Y;
                 int yMax = unit.Y + unit.Height;
 
-                // Bounds are exclusive, so a point exactly on a cell edge or at 0 is not counted
-                // in any cell.
-                if (x > xMin && x < xMax && y > yMin && y < yMax)
+                // A cell holds its left and top edges, so a point on an edge or at 0 is counted in
+                // exactly one cell.
+                if (x >= xMin && x < xMax && y >= yMin && y < yMax)
                 {
                     unit.Count += 1;
                     // Levels by count: 1-5 Low, 6-20 Medium, 21-30 High, above 30 Extreme.

@@ -13,8 +13,8 @@ namespace CompactorPlugins
     {
         private List<DrawingObject> DrawingObjectList;
         /// <summary>
-        /// Set by IsIntheList and by each add, and kept between calls, so a drop with no matching
-        /// select updates whatever object was indexed last.
+        /// Set by IsIntheList and by each add, and reset with the list on each call, so a drop
+        /// that comes before anything of its call is indexed adds a symbol.
         /// </summary>
         private int index = -1;
 
@@ -30,6 +30,7 @@ namespace CompactorPlugins
             // The list is rebuilt on each call from the events passed in, among them the
             // SummaryState of an earlier pass.
             DrawingObjectList.Clear();
+            index = -1;
             
             bool isFirstMovingMessage = true;
             bool isFirstWritingMessage = true;

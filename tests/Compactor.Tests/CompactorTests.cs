@@ -128,10 +128,11 @@ public class CompactorTests
         compactor.Compact();
         Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-hello,10,20,10,20+MovingSymbols-5,5,50,60,box+Highlight-1,2,3,4+" },
             queue.Select(e => e.Message));
-        queue.AddRange(new[] { Ev("Highlight:30,40,10,20"), Ev("remoteTextMessage:world,10,20") });
+        // A drop that opens this pass adds a symbol at the drop point.
+        queue.AddRange(new[] { Ev("DropMovingSymbols:70,80"), Ev("Highlight:30,40,10,20"), Ev("remoteTextMessage:world,10,20") });
         compactor.Compact();
 
-        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-world,10,20,10,20+MovingSymbols-5,5,50,60,box+Highlight-1,2,3,4+Highlight-30,40,10,20+" },
+        Assert.Equal(new[] { "Chat:hi", "SummaryState:remoteTextMessage-world,10,20,10,20+MovingSymbols-5,5,50,60,box+Highlight-1,2,3,4+MovingSymbols-70,80,70,80+Highlight-30,40,10,20+" },
             queue.Select(e => e.Message));
     }
 
