@@ -102,12 +102,17 @@ namespace DiscoFramework
             if (WithMessageStoring)
                 _reconnectionManager = ReconnectionManager.Instance; //Initialzies the reconnection manager
 
-            // Register the networkendpoint with the framework
+            // Register the networkendpoint with the framework; a second Initialization removes
+            // the handlers of the first, so each event is raised once.
+            NetworkEndPoint.Instance.CommandReceived -= new CommandReceivedEventHandler(_netwrokEndPoint_CommandReceived);
             NetworkEndPoint.Instance.CommandReceived += new CommandReceivedEventHandler(_netwrokEndPoint_CommandReceived);
+            NetworkEndPoint.Instance.ConnectingSuccessed -= new ConnectingSuccessedEventHandler(_netwrokEndPoint_ConnectingSuccessed);
             NetworkEndPoint.Instance.ConnectingSuccessed += new ConnectingSuccessedEventHandler(_netwrokEndPoint_ConnectingSuccessed);
+            NetworkEndPoint.Instance.ConnectingFailed -= new ConnectingFailedEventHandler(_netwrokEndPoint_ConnectingFailed);
             NetworkEndPoint.Instance.ConnectingFailed += new ConnectingFailedEventHandler(_netwrokEndPoint_ConnectingFailed);
 
             //Register the replayer with the framework
+            Replayer.Instance.ReplayEvent -= new ReplayEventHandler(Instance_ReplayEvent);
             Replayer.Instance.ReplayEvent += new ReplayEventHandler(Instance_ReplayEvent);
         }
 

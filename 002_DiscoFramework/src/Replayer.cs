@@ -132,7 +132,7 @@ namespace DiscoFramework
                 {
                     _callReplayer = false;
                     // If no plugin is registered, ReplayerPlugins[0] throws, and the catch below
-                    // releases the semaphore.
+                    // releases the semaphore and lets the next pass try again.
                     if (eventQueue.Count >= minnumberofEvents )
                     {
                         if (_callReplayerPlugin == true)
@@ -176,6 +176,8 @@ namespace DiscoFramework
                 catch (Exception)
                 {
                     semaphor.Release();
+                    _callReplayerPlugin = true;
+                    _callReplayer = true;
                 }
 
             }

@@ -214,10 +214,10 @@ namespace DiscoFramework
             List<string> data1 = new List<string>();
             if(copyofevents.Count > 0)
             {
-                // If the first message contains '^', only that message is used. Its text after the
-                // first '^' and then after the first '#' is split on '|'. For example,
-                // "x^y#a&1|b&2" gives "a&1" and "b&2". The other copied events are not replayed.
-                // If no '#' follows the '^', indexing throws IndexOutOfRangeException.
+                // If the first message contains '^', its text after the first '^' and then after
+                // the first '#' is split on '|'. For example, "x^y#a&1|b&2" gives "a&1" and "b&2".
+                // The other copied events follow them. If no '#' follows the '^', indexing throws
+                // IndexOutOfRangeException.
                 if(copyofevents[0].Message.Contains("^"))
                 {
                     string[] splitted = copyofevents[0].Message.Split('^');
@@ -234,14 +234,11 @@ namespace DiscoFramework
                     if(copyofevents.Count > 0)
                         copyofevents.RemoveAt(0);
                 }
-                else
+                while(counter < copyofevents.Count)
                 {
-                    while(counter < copyofevents.Count)
-                    {
-                        //for heatmapdisplay only
-                        data.Add(copyofevents[counter].Message);
-                        counter++;
-                    }
+                    //for heatmapdisplay only
+                    data.Add(copyofevents[counter].Message);
+                    counter++;
                 }
             }
 
@@ -253,9 +250,9 @@ namespace DiscoFramework
                     ReplayEventArgs replayingEventArgs2 = new ReplayEventArgs();
 
                     ApplicationEvent tomorrowevent = DISCOFramework.Instance.FormingDiscoEventFromMetaData(data[i], false);
-                    // Every event gets its sender name from the first piece, taken before its
-                    // first '&'. In the example above, both events get "a".
-                    tomorrowevent.SenderName = data[0].Split('&')[0];
+                    // Each event gets its sender name from its own piece, taken before its first
+                    // '&'. In the example above, the events get "a" and "b".
+                    tomorrowevent.SenderName = data[i].Split('&')[0];
                     replayingEventArgs2.ReceivedEvent = tomorrowevent;
                     
                     OnReplayEvent(this, replayingEventArgs2);

@@ -219,10 +219,30 @@ public class ClientTests
         List<ApplicationEvent> backlog = Backlog(30);
         Assert.Equal(backlog, Replay(new DefaultReplayer(), backlog, 30));
 
+        // A plug-in that fails once does not stop the replayer: the next pass hands the backlog on.
+        backlog = Backlog(30);
+        Assert.Equal(backlog, Replay(new FailingOnce(), backlog, 30));
+
         backlog = Backlog(30);
         backlog[0].Message = "1^2.5#ann&" + Peer.Meta("TelepointerAwareness", 1, 2) + "|bob&" + Peer.Meta("TelepointerAwareness", 3, 4) + "|";
-        List<ApplicationEvent> pointers = Replay(new HeatmapDisplay(), backlog, 2);
-        Assert.Equal(new[] { "1", "3" }, pointers.Select(e => e.Data1));
+        List<ApplicationEvent> pointers = Replay(new HeatmapDisplay(), backlog, 31);
+        Assert.Equal(new[] { "1", "3" }.Concat(Enumerable.Range(1, 29).Select(i => i.ToString())), pointers.Select(e => e.Data1));
+        Assert.Equal(new[] { "ann", "bob" }, pointers.Take(2).Select(e => e.SenderName));
+    }
+
+    private class FailingOnce : DefaultReplayer
+    {
+        private bool _failed;
+
+        public override void Replay()
+        {
+            if (!_failed)
+            {
+                _failed = true;
+                throw new InvalidOperationException();
+            }
+            base.Replay();
+        }
     }
 
     private static List<ApplicationEvent> Backlog(int count)
