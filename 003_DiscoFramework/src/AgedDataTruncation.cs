@@ -105,8 +105,7 @@ namespace DiscoFramework
                         if (delta.TotalSeconds > ThresoldTime)
                         {
                             removedEventsCount++;
-                            if (i < listOfElements.Count)
-                                listOfElements.Remove(matchingOnlyEvents[i]);
+                            listOfElements.Remove(matchingOnlyEvents[i]);
                         }
                         else
                         {

@@ -26,6 +26,7 @@ namespace DiscoFramework
                     {
                         List<Event> newList = new List<Event>();
                         List<Event> elists = eventList.Value.EventList;
+                        List<Event> before = new List<Event>(elists);
                         int size = eventList.Value.EventList.Count;
                         Event toReturn = null;
                         int first = eventList.Value.EventList.Count;
@@ -47,7 +48,18 @@ namespace DiscoFramework
                         {
                             int max = elists.Count;
                             int index = 0;
-                            newEvent = AggregateToState(newList);
+                            try
+                            {
+                                newEvent = AggregateToState(newList);
+                            }
+                            catch (Exception)
+                            {
+                                // A batch that cannot be folded goes back in its places, ahead of
+                                // any event that arrived meanwhile, and the next receiver follows.
+                                elists.RemoveRange(0, before.Count - newList.Count);
+                                elists.InsertRange(0, before);
+                                continue;
+                            }
                             bool ignore = false;
                             for (int i = 0; i < elists.Count; ++i)
                             {

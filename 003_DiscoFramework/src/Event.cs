@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Drawing;
@@ -82,10 +83,10 @@ namespace DiscoFramework
         }
         public DateTime EventReceivedTime
         {
-            // Stored as text. Reading it throws if it was never set, and the parse depends on the
-            // current culture.
-            get { return DateTime.Parse(this._eventReceivedTime); }
-            set { this._eventReceivedTime = value.ToString(); }
+            // Stored as round-trip text, to the tick and whatever the culture. Reading it throws
+            // if it was never set.
+            get { return DateTime.Parse(this._eventReceivedTime, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind); }
+            set { this._eventReceivedTime = value.ToString("o"); }
         }
         public String SenderName
         {
@@ -100,8 +101,8 @@ namespace DiscoFramework
         }
         public DateTime Timestamp
         {
-            get { return DateTime.Parse(this._timeStamp); }
-            set { this._timeStamp = value.ToString(); }
+            get { return DateTime.Parse(this._timeStamp, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind); }
+            set { this._timeStamp = value.ToString("o"); }
         }
     }
 }

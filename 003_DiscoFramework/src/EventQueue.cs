@@ -34,8 +34,8 @@ namespace DiscoFramework
         private List<SenderEventInfo> clientList;
 
         /// <summary>
-        /// Taken by purgeEventQueue and OnWriteMemorySize. Each of them copies an event list before
-        /// walking it.
+        /// Taken by purgeEventQueue and OnWriteMemorySize, which each copy an event list before
+        /// walking it, and by On_EventReceived and On_ClientConnected, which add to the lists.
         /// </summary>
         private Semaphore semaphor = new Semaphore(1, 1);
 
@@ -137,6 +137,8 @@ namespace DiscoFramework
                                 if (k < rcvInfo.Value.EventList.Count)
                                     TmplstEvt.Add(rcvInfo.Value.EventList[k] as Event);
                             }
+                            // The sums below walk the snapshot, so they count what it holds.
+                            len = TmplstEvt.Count;
 
 
                             EventQueueSize = 0;
@@ -182,6 +184,7 @@ namespace DiscoFramework
                                         EventQueueSize += epcn.GetSize();
                                     }
                                 }
+                                DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
                                 DISCOFramework.Instance.QueueLengthWriter.Flush();
                                 Console.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
                                 CountMin1 = false;
@@ -193,7 +196,7 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = rcvInfo.Value.EventList[i] as Event;
+                                    Event epcn = TmplstEvt[i];
                                     EventQueueSize += epcn.GetSize();
                                 }
 
@@ -208,7 +211,7 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = rcvInfo.Value.EventList[i] as Event;
+                                    Event epcn = TmplstEvt[i];
                                     EventQueueSize += epcn.GetSize();
                                 }
 
@@ -226,7 +229,7 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = rcvInfo.Value.EventList[i] as Event;
+                                    Event epcn = TmplstEvt[i];
                                     EventQueueSize += epcn.GetSize();
                                 }
 
@@ -334,8 +337,9 @@ namespace DiscoFramework
             }
             catch (Exception)
             {
-                // Release on failure too. Otherwise later ticks and every purgeEventQueue call
-                // would block on WaitOne forever.
+                // Release on failure too, and mark the calculation done. Otherwise later ticks and
+                // every purgeEventQueue call would block on WaitOne, or skip the logging, forever.
+                CalculationDone = true;
                 semaphor.Release();
             }
         }
@@ -353,24 +357,31 @@ namespace DiscoFramework
             if (compactdone)
             {
                 compactdone = false;
-                // A copy is walked: a client that logs in during the pass adds a queue.
-                foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents().ToList())
+                // The flag is set again even when a pass fails, so the next tick compacts.
+                try
                 {
-                    if (rcvInfo.Value.Disconnected && Compactors != null)
+                    // A copy is walked: a client that logs in during the pass adds a queue.
+                    foreach (var rcvInfo in EventQueue.Instance.GetStoredEvents().ToList())
                     {
-                        TimeSpan totaltime = System.DateTime.Now.Subtract(rcvInfo.Value.DisconnectionTime);
-                        double DiscPeriod = totaltime.TotalSeconds;
-
-                        foreach (Compactor compactor in Compactors)
+                        if (rcvInfo.Value.Disconnected && Compactors != null)
                         {
-                            if (DiscPeriod >= compactor.Timeline.Start && DiscPeriod < compactor.Timeline.End)
+                            TimeSpan totaltime = System.DateTime.Now.Subtract(rcvInfo.Value.DisconnectionTime);
+                            double DiscPeriod = totaltime.TotalSeconds;
+
+                            foreach (Compactor compactor in Compactors)
                             {
-                                compactor.Compact();
+                                if (DiscPeriod >= compactor.Timeline.Start && DiscPeriod < compactor.Timeline.End)
+                                {
+                                    compactor.Compact();
+                                }
                             }
                         }
                     }
                 }
-                compactdone = true;
+                finally
+                {
+                    compactdone = true;
+                }
 
             }
         }
@@ -469,7 +480,15 @@ namespace DiscoFramework
 
             if (_event_Queue.ContainsKey(e.SenderName) == false)
             {
-                _event_Queue.Add(e.SenderName, rcv);
+                semaphor.WaitOne();
+                try
+                {
+                    _event_Queue.Add(e.SenderName, rcv);
+                }
+                finally
+                {
+                    semaphor.Release();
+                }
                 // The knock passes the new client's IP with the name "latecomer". The replay is
                 // therefore taken from the shared latecomer backlog, not from the client's own
                 // empty queue.
@@ -519,16 +538,24 @@ namespace DiscoFramework
         /// </summary>
         public void On_EventReceived(object sender, EventReceivedArgs e)
         {
-            foreach (var rcvInfo in _event_Queue)
+            semaphor.WaitOne();
+            try
             {
-                if (rcvInfo.Key != e.SenderName)
+                foreach (var rcvInfo in _event_Queue)
                 {
-                    Event event_ = new Event(e.Message, e.SequenceNumber, System.DateTime.Now);
-                    event_.SenderName = e.SenderName;
-                    event_.SenderIP = e.SenderIP;
+                    if (rcvInfo.Key != e.SenderName)
+                    {
+                        Event event_ = new Event(e.Message, e.SequenceNumber, System.DateTime.Now);
+                        event_.SenderName = e.SenderName;
+                        event_.SenderIP = e.SenderIP;
 
-                    rcvInfo.Value.EventList.Add(event_);
+                        rcvInfo.Value.EventList.Add(event_);
+                    }
                 }
+            }
+            finally
+            {
+                semaphor.Release();
             }
         }
 

@@ -152,12 +152,13 @@ namespace DiscoFramework
 
         /// <summary>
         /// This method removes a manager still registered under the client's name,
-        /// which is left over from an abnormal disconnection.
+        /// which is left over from an abnormal disconnection. A manager with no name yet
+        /// matches no other.
         /// </summary>
         /// <param name="mngr"></param>
         private void CheckForAbnormalDC(ClientManager mngr)
         {
-            if (RemoveClientManager(mngr.ClientName))
+            if (mngr.ClientName != null && RemoveClientManager(mngr.ClientName))
                 UpdateConsole("Disconnected.", mngr.ClientName);
         }
 
@@ -210,7 +211,7 @@ namespace DiscoFramework
         {
             int i = -1;
 
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 i++;
                 if (cm.IP.Equals(ip) && (cm.AlreadyNameAssigned == false))
@@ -223,7 +224,7 @@ namespace DiscoFramework
         {
          int i = -1;
          
-            foreach(ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach(ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                i++;
                if(cm.IP.Equals(ip))
@@ -241,7 +242,7 @@ namespace DiscoFramework
         {
             int i = -1;
 
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 i++;
                 if (cm.ClientName == clientName)
@@ -263,7 +264,7 @@ namespace DiscoFramework
                 SetManagerName(e.Command.SenderIP, e.Command.MetaData);             // Name Setting Process.
                 if (IsReconnected(e.Command.SenderName))
                 {
-                    foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+                    foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
                     {
                         if (cm.ClientName == e.Command.SenderName)
                         {
@@ -296,7 +297,8 @@ namespace DiscoFramework
                 if (e.Command.CommandType == CommandType.ReconnectionMessageAck)
                 {
                     int index = IndexOfClient(e.Command.SenderName);
-                    ClientManagerList.Instance.getClientManagerList()[index].ReconnectionAck = false;
+                    if (index != -1)
+                        ClientManagerList.Instance.getClientManagerList()[index].ReconnectionAck = false;
                 }
 
                 //broadcast message to all clients
@@ -352,7 +354,7 @@ namespace DiscoFramework
         /// <param name="newClientIP"></param>
         private void SendClientListToNewClient(string newClientName, IPAddress newClientIP)
         {
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 if (cm.Connected && cm.ClientName != newClientName)
                 {
@@ -373,7 +375,7 @@ namespace DiscoFramework
         /// <param name="cmd"></param>
         private void SendCommandToTarget(string TargetName, Command cmd)
         {
-            foreach (ClientManager c in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager c in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 if (c.Connected && c.ClientName == TargetName)
                 {
@@ -409,7 +411,7 @@ namespace DiscoFramework
         /// <returns></returns>
         private bool IsNameExists(IPAddress remoteClientIP ,string nameToFind)     
         {
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 if (cm.ClientName == nameToFind && !cm.IP.Equals(remoteClientIP))    // It should be another client.                                                                              
                 {
@@ -432,7 +434,7 @@ namespace DiscoFramework
         /// <param name="cmd"></param>
         private void BroadCastCommand(Command cmd)
         {
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 if (cmd.SenderName != cm.ClientName)
                 {
@@ -448,7 +450,7 @@ namespace DiscoFramework
         private void SendCommandToTarget(Command cmd)
         {
             cmd.TimeStamp = DateTime.Now;
-            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager cm in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 cm.SendCommand(cmd);
             }

@@ -14,6 +14,8 @@ namespace DiscoFramework
         EventQueue _evnts;
         //These are needed to lock the critical sections
         Semaphore semaphor = new Semaphore(1, 1);
+        // One generator for all draws: generators made in quick succession share a time seed.
+        Random random = new Random();
         /// <summary>
         /// Constructor to use when instantiating from dynamic works
         /// </summary>
@@ -58,7 +60,6 @@ namespace DiscoFramework
         }
         private int RandomNumber(int min, int max)
         {
-            Random random = new Random();
             return random.Next(min, max);
         }
     }

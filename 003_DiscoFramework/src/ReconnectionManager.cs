@@ -6,7 +6,6 @@ namespace DiscoFramework
     public class ReconnectionManager
     {
         private static ReconnectionManager instance;
-        int ReconnectedMessageSentCount = 0;
         public Thread CheckingForAck;
         public ReconnectionManager(){}
         public void Subscribe()
@@ -27,7 +26,7 @@ namespace DiscoFramework
         {
             ClientManager reConnectedClient = null;
             string toSendMessage = "";
-            foreach (ClientManager c in ClientManagerList.Instance.getClientManagerList())
+            foreach (ClientManager c in ClientManagerList.Instance.getClientManagerList().ToArray())
             {
                 if ((c.IP.Equals(cm.SenderIP)) && (cm.SenderName == c.ClientName || cm.SenderName == "latecomer"))
                 {
@@ -89,11 +88,12 @@ namespace DiscoFramework
         private void SendMessageAgain(Object obj)
         {
             ClientManager cm = (ClientManager)obj;
+            int ReconnectedMessageSentCount = 0;
             while(true)
             {
                 Thread.Sleep(30000);
                 if (cm.ReconnectionAck == false||ReconnectedMessageSentCount >= 3)
-                    continue;
+                    break;
                 Command cmdToServer = new Command(CommandType.Message, DISCOFramework.Instance.ServerIP, cm.ReconnectionMessage);
                 cmdToServer.SenderName = cm.ClientName;
                 cmdToServer.SenderIP = cm.IP;

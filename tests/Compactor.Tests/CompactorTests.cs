@@ -44,10 +44,12 @@ public class CompactorTests
         Event agedStroke = Ev(Peer.Meta("DrawingSketch", 1, 1, 2, 2), 90);
         Event freshPointer = Ev(Peer.Meta("TelepointerAwareness", 2, 2), 10);
         List<Event> queue = Receiver("bob", true, agedPointer, agedStroke, freshPointer);
+        List<Event> allAged = Receiver("cid", true, Ev(Peer.Meta("TelepointerAwareness", 3, 3), 90), Ev(Peer.Meta("TelepointerAwareness", 4, 4), 80), Ev(Peer.Meta("TelepointerAwareness", 5, 5), 70));
 
         new AgedDataTruncation(60, "Telepointer", 0, 120).Compact();
 
         Assert.Equal(new[] { agedStroke, freshPointer }, queue);
+        Assert.Empty(allAged);
     }
 
     [Fact]
@@ -137,6 +139,21 @@ public class CompactorTests
     }
 
     [Fact]
+    public void AggregateToStateCompactor_puts_back_the_events_of_a_batch_it_cannot_fold()
+    {
+        UseCaseEditorAggregateToStateCompactor compactor = new UseCaseEditorAggregateToStateCompactor();
+        List<Event> queue = Receiver("bob", true, Ev("remoteTextMessage:1+1,10,20"));
+        compactor.Compact();
+        Event summary = Assert.Single(queue);
+
+        // The '+' in the text breaks the summary's layout, so reading it back throws.
+        queue.Add(Ev("Chat:hi"));
+        compactor.Compact();
+
+        Assert.Equal(new[] { summary.Message, "Chat:hi" }, queue.Select(e => e.Message));
+    }
+
+    [Fact]
     public void BitMapCompactor_draws_the_strokes_into_one_state_image_that_later_strokes_replace()
     {
         BitMapCompactor compactor = new BitMapCompactor(100, 100, 0, 100);
@@ -167,6 +184,12 @@ public class CompactorTests
         Event[] second = { Ev(Peer.Meta("TelepointerAwareness", 4, 4), 50), Ev(Peer.Meta("TelepointerAwareness", 5, 5), 50), Ev(Peer.Meta("TelepointerAwareness", 6, 6), 50) };
         Event lone = Ev(Peer.Meta("TelepointerAwareness", 7, 7), 30);
         List<Event> queue = Receiver("bob", true, first.Concat(new[] { stroke, lastOfFirst }).Concat(second).Concat(new[] { lone }).ToArray());
+        // 5.5 s apart from a whole second: two windows of 5 s, however the times are stored.
+        Event early = Ev(Peer.Meta("TelepointerAwareness", 8, 8));
+        early.EventReceivedTime = DateTime.Today;
+        Event late = Ev(Peer.Meta("TelepointerAwareness", 9, 9));
+        late.EventReceivedTime = DateTime.Today.AddSeconds(5.5);
+        List<Event> apart = Receiver("cid", true, early, late);
 
         new TelepointerAggregatingCompactor(5, 121, 600).Compact();
 
@@ -174,6 +197,7 @@ public class CompactorTests
         Assert.Equal(first[0].SequenceNumber, queue[0].SequenceNumber);
         Assert.Equal(second[0].SequenceNumber, queue[2].SequenceNumber);
         Assert.Same(lone, queue[3]);
+        Assert.Equal(new[] { early, late }, apart);
     }
 
     [Fact]

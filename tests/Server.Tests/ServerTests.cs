@@ -49,11 +49,16 @@ public class ServerTests
     [Fact]
     public void Login_names_the_manager_and_gives_a_new_name_its_queue()
     {
+        // Connected and not yet logged in while another client connects.
+        using (Peer quiet = new Peer("login-quiet", TestServer.Port))
         using (Peer ann = TestServer.LoggedIn("login-ann"))
         {
             Assert.Equal(ann.IP, TestServer.Manager("login-ann").IP);
             Assert.Contains("Client " + ann.IP + ":" + ann.Port + " has been Connected.", TestServer.Output);
             Assert.Empty(TestServer.Queue("login-ann").EventList);
+
+            quiet.Login();
+            Assert.True(Wait.Until(() => TestServer.Manager("login-quiet") != null), "the earlier manager was dropped");
         }
     }
 
@@ -152,26 +157,36 @@ public class ServerTests
     [Fact]
     public void A_returning_client_gets_what_it_missed_in_one_message_resent_until_it_acknowledges()
     {
+        // Four come back at once, and each gets re-sends of its own.
+        string[] names = { "back-bob", "back-cid", "back-dan", "back-eve" };
         using (Peer ann = TestServer.LoggedIn("back-ann"))
         {
-            TestServer.Leave(TestServer.LoggedIn("back-bob"));
+            foreach (string name in names)
+                TestServer.Leave(TestServer.LoggedIn(name));
             string first = Peer.Meta("DrawingSketch", 1, 1, 5, 5);
             string second = Peer.Meta("DrawingSketch", 5, 5, 9, 9);
             ann.Send(CommandType.Message, first);
             ann.Send(CommandType.Message, second);
-            Assert.True(Wait.Until(() => TestServer.Queue("back-bob").EventList.Count == 2));
+            Assert.True(Wait.Until(() => names.All(n => TestServer.Queue(n).EventList.Count == 2)));
 
-            using (Peer bob = TestServer.LoggedIn("back-bob"))
+            Peer[] back = names.Select(TestServer.LoggedIn).ToArray();
+            try
             {
+                Peer bob = back[0];
                 Command missed = bob.WaitFor(CommandType.Message);
                 Assert.NotNull(missed);
                 Assert.Matches("^2\\^[0-9.,]+#" + Regex.Escape("back-ann&" + first + "|back-ann&" + second + "|") + "$", missed.MetaData);
                 Assert.True(Wait.Until(() => !TestServer.Queue("back-bob").Disconnected && TestServer.Queue("back-bob").EventList.Count == 0));
 
-                Assert.True(Wait.Until(() => bob.Received(CommandType.Message).Count == 2, 45), "not re-sent");
+                Assert.True(Wait.Until(() => back.All(p => p.Received(CommandType.Message).Count == 2), 45), "not re-sent to each");
                 Assert.Equal(missed.MetaData, bob.Received(CommandType.Message)[1].MetaData);
                 bob.Send(CommandType.ReconnectionMessageAck, null);
                 Assert.True(Wait.Until(() => !TestServer.Manager("back-bob").ReconnectionAck));
+            }
+            finally
+            {
+                foreach (Peer peer in back)
+                    peer.Dispose();
             }
         }
     }
