@@ -37,7 +37,7 @@ namespace SketchingAppServer
                 thisProgram.serverIP = System.Net.IPAddress.Parse(args[0]);
                 thisProgram.serverPort = 8010;
             }
-            if (args.Length == 2)
+            if (args.Length >= 2)
             {
                 thisProgram.serverIP = System.Net.IPAddress.Parse(args[0]);
                 // Int32.Parse throws on non-numeric text, and a value outside the port range is
@@ -45,8 +45,7 @@ namespace SketchingAppServer
                 thisProgram.serverPort = Int32.Parse(args[1]);
             }
 
-            // Any argument count other than zero, one or two leaves both fields unset when the
-            // middleware starts.
+            // Arguments after the first two are not read.
             thisProgram.StartDiscoFramework();
 
             System.Console.WriteLine("*** Listening on port {0}{1}{2} started.Press ENTER to shutdown server. ***\n", thisProgram.serverIP.ToString(), ":", thisProgram.serverPort.ToString());
