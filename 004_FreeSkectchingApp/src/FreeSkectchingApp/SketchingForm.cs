@@ -387,15 +387,18 @@ namespace FreeSkectchingApp
             {
                 // The whole stored history is redrawn on every paint, about every 30 ms from the
                 // timer, so cost grows with the number of lines.
-                foreach (var o in _Sketches.Sketches)
+                using (Pen bluePen = new Pen(Color.Blue))
                 {
-                    int count = o.Value.Count;
-
-                    for (int i = 0; i < o.Value.Count; i++)
+                    foreach (var o in _Sketches.Sketches)
                     {
-                        // Exceptions here, for example if a background event changes a list during
-                        // the loop, are swallowed and that frame is left part drawn.
-                        e.Graphics.DrawLine(new Pen(new SolidBrush(Color.Blue)), o.Value[i].x1, o.Value[i].y1, o.Value[i].x2, o.Value[i].y2);
+                        int count = o.Value.Count;
+
+                        for (int i = 0; i < o.Value.Count; i++)
+                        {
+                            // Exceptions here, for example if a background event changes a list during
+                            // the loop, are swallowed and that frame is left part drawn.
+                            e.Graphics.DrawLine(bluePen, o.Value[i].x1, o.Value[i].y1, o.Value[i].x2, o.Value[i].y2);
+                        }
                     }
                 }
             }
@@ -408,24 +411,28 @@ namespace FreeSkectchingApp
 
         private void drawMousePointer(int x, int y, Color col, String name, PaintEventArgs e)
         {
-            Pen TelePoint = new Pen(col, 5);
+            using (Pen TelePoint = new Pen(col, 5))
+            using (Font nameFont = new Font("Arial", 8))
+            using (SolidBrush nameBrush = new SolidBrush(col))
+            using (StringFormat nameFormat = new StringFormat())
+            {
+                // Outline of an arrow head with its tip near (x, y); the extra line and the name below
+                // form the pointer's tail and label.
+                Point[] MyPoints =
+                    {
+                        new Point(x , y +8),
+                        new Point(x +4, y -6),
+                        new Point(x +8, y ),
+                        new Point(x+4, y -3),
+                        new Point(x , y +8),
+                    };
 
-            // Outline of an arrow head with its tip near (x, y); the extra line and the name below
-            // form the pointer's tail and label.
-            Point[] MyPoints =
-                {
-                    new Point(x , y +8),
-                    new Point(x +4, y -6),
-                    new Point(x +8, y ),
-                    new Point(x+4, y -3),
-                    new Point(x , y +8),
-                };
 
+                e.Graphics.DrawLines(TelePoint, MyPoints);
 
-            e.Graphics.DrawLines(TelePoint, MyPoints);
-
-            e.Graphics.DrawLine(TelePoint, new Point(x + 4, y - 3), new Point(x + 10, y + 15));
-            e.Graphics.DrawString(name, new Font("Arial", 8), new SolidBrush(col), x + 5, y + 18, new StringFormat());
+                e.Graphics.DrawLine(TelePoint, new Point(x + 4, y - 3), new Point(x + 10, y + 15));
+                e.Graphics.DrawString(name, nameFont, nameBrush, x + 5, y + 18, nameFormat);
+            }
 
         }
 
