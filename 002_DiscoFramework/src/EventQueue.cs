@@ -62,9 +62,10 @@ namespace DiscoFramework
         /// <param name="cl"></param>
         public void AddEvent(ApplicationEvent cl)
         {
-            // Events are appended in arrival order and never removed here, so the list grows for
-            // the life of the process.
-            _events.Add(cl);
+            // Events are appended in arrival order and never removed here. The replayers copy and
+            // remove them under the same lock, so none is lost while they are being replayed.
+            lock (_events)
+                _events.Add(cl);
         }
     }
 }

@@ -216,7 +216,8 @@ namespace DiscoFramework
                 ev.SenderName = piece.Substring(0, separator);
                 missedEvents.Add(ev);
             }
-            EventQueue.Instance.getStoredEvents().AddRange(missedEvents);
+            lock (EventQueue.Instance.getStoredEvents())
+                EventQueue.Instance.getStoredEvents().AddRange(missedEvents);
             SendCommand(new Command(CommandType.ReconnectionMessageAck, ServerIP));
             if (ClientReconnected != null)
                 ClientReconnected(this, new CommandEventArgs(cmd));

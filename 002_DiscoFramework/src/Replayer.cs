@@ -114,7 +114,7 @@ namespace DiscoFramework
 
         /// <summary>
         /// With 30 or more stored events, replay goes to the first registered plugin. With fewer,
-        /// each event is raised here directly and the stored list is then emptied.
+        /// each event is raised here directly and then removed from the stored list.
         /// </summary>
         public void replayerThread_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -149,8 +149,9 @@ namespace DiscoFramework
                             // Handlers are raised from a snapshot, so changes to the stored list
                             // during dispatch do not disturb this loop.
                             List<ApplicationEvent> copyOfeventQueue = new List<ApplicationEvent>();
-                            foreach(ApplicationEvent ev in eventQueue)
-                                copyOfeventQueue.Add(ev);
+                            lock (eventQueue)
+                                foreach(ApplicationEvent ev in eventQueue)
+                                    copyOfeventQueue.Add(ev);
                             for(int i = 0; i < copyOfeventQueue.Count;)
                             {
                                 ReplayEventArgs replayEventArgs = new ReplayEventArgs();
@@ -158,14 +159,12 @@ namespace DiscoFramework
                                 OnReplayEvent(this, replayEventArgs);
                                 i++;
                             }
+                            // Removing the events raised keeps the next pass from raising them
+                            // again; one that arrived during dispatch is left for the next pass.
+                            lock (eventQueue)
+                                eventQueue.RemoveRange(0, copyOfeventQueue.Count);
                             while(copyOfeventQueue.Count > 0)
                                 copyOfeventQueue.RemoveAt(0);
-                            // Emptying the stored list keeps the next pass from raising the same
-                            // events again.
-                            while(eventQueue.Count > 0)
-                            {
-                                eventQueue.RemoveAt(0);
-                            }
                         }
                     }
                 }

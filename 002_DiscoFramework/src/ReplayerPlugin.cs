@@ -47,8 +47,8 @@ namespace DiscoFramework
     }
 
     /// <summary>
-    /// Keeps the list returned at construction, raises every event in it in order, then empties
-    /// that same list.
+    /// Keeps the list returned at construction, raises every event in it in order, then removes
+    /// those from that same list.
     /// </summary>
     public class DefaultReplayer : ReplayerPlugin
     {
@@ -64,8 +64,9 @@ namespace DiscoFramework
         {
             //Replays all the content of the eventqueue
             List<ApplicationEvent> copyOfevents = new List<ApplicationEvent>();
-            foreach(ApplicationEvent ev in events)
-                copyOfevents.Add(ev);
+            lock (events)
+                foreach(ApplicationEvent ev in events)
+                    copyOfevents.Add(ev);
             for(int i = 0; i < copyOfevents.Count;)
             {
                 ReplayEventArgs replayEventArgs = new ReplayEventArgs();
@@ -73,12 +74,11 @@ namespace DiscoFramework
                 OnReplayEvent(this, replayEventArgs);
                 i++;
             }
+            // Only the events raised are removed; one that arrived meanwhile stays for the next pass.
+            lock (events)
+                events.RemoveRange(0, copyOfevents.Count);
             while(copyOfevents.Count >0)
                 copyOfevents.RemoveAt(0);
-            while(events.Count > 0)
-            {
-                events.RemoveAt(0);
-            }
         }
 
         public override void OnReplayEvent(object sender, ReplayEventArgs e)
@@ -180,7 +180,8 @@ namespace DiscoFramework
                 }
                 // Runs only when every handler returns normally. If one throws, the catch ends the
                 // replay and the list is left as it was.
-                eventstoreplay.RemoveRange(0, eventstoreplay.Count);
+                lock (eventstoreplay)
+                    eventstoreplay.RemoveRange(0, counter);
             }
             catch (Exception)
             { }
@@ -204,10 +205,13 @@ namespace DiscoFramework
         public override void Replay()
         {
             List<ApplicationEvent> copyofevents = new List<ApplicationEvent>();
-            foreach(ApplicationEvent ev in EventQueue.Instance.getStoredEvents())
-                copyofevents.Add(ev);
-            //so that the list won't be fired again
-            EventQueue.Instance.getStoredEvents().RemoveRange(0, copyofevents.Count);
+            lock (EventQueue.Instance.getStoredEvents())
+            {
+                foreach(ApplicationEvent ev in EventQueue.Instance.getStoredEvents())
+                    copyofevents.Add(ev);
+                //so that the list won't be fired again
+                EventQueue.Instance.getStoredEvents().RemoveRange(0, copyofevents.Count);
+            }
             int counter = 0;
 
             List<string> data = new List<string>();

@@ -228,6 +228,32 @@ public class ClientTests
         List<ApplicationEvent> pointers = Replay(new HeatmapDisplay(), backlog, 31);
         Assert.Equal(new[] { "1", "3" }.Concat(Enumerable.Range(1, 29).Select(i => i.ToString())), pointers.Select(e => e.Data1));
         Assert.Equal(new[] { "ann", "bob" }, pointers.Take(2).Select(e => e.SenderName));
+
+        // An event that arrives while the replayer, or DefaultReplayer, hands others on is
+        // replayed in the next pass instead of being dropped with them.
+        int late = 0;
+        ApplicationEvent arriving = Backlog(1)[0];
+        ReplayEventHandler onEvent = (s, e) =>
+        {
+            if (e.ReceivedEvent == arriving)
+                Interlocked.Increment(ref late);
+            else if (e.ReceivedEvent.Data1 == "0")
+                EventQueue.Instance.AddEvent(arriving);
+        };
+        DISCOFramework.Instance.ReplayEvents += onEvent;
+        try
+        {
+            EventQueue.Instance.AddEvent(Backlog(1)[0]);
+            Assert.True(Wait.Until(() => late == 1));
+            DefaultReplayer replayer = new DefaultReplayer();
+            replayer.ReplayEvent += onEvent;
+            Replay(replayer, Backlog(30), 30);
+            Assert.True(Wait.Until(() => late == 2));
+        }
+        finally
+        {
+            DISCOFramework.Instance.ReplayEvents -= onEvent;
+        }
     }
 
     private class FailingOnce : DefaultReplayer
