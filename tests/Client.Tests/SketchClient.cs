@@ -15,8 +15,8 @@ using Xunit.Sdk;
 [assembly: TestCaseOrderer("NameOrderer", "Client.Tests")]
 
 /// <summary>
-/// The sketching client (004) started once in the test process as its Main starts it, with its
-/// framework pointed at the test server's port instead of 8010.
+/// The sketching client (FreeSkectchingApp) started once in the test process as its Main starts
+/// it, with its framework pointed at the test server's port instead of 8010.
 /// </summary>
 public static class SketchClient
 {

@@ -8,8 +8,8 @@ using Xunit;
 using ServerSide = server::DiscoFramework;
 
 /// <summary>
-/// The server program (005) run once in the test process as its Main runs it, on a free port of
-/// 127.0.0.1. Enter is never pressed: it serves until the process ends.
+/// The server program (SketchingAppServer) run once in the test process as its Main runs it, on a
+/// free port of 127.0.0.1. Enter is never pressed: it serves until the process ends.
 /// </summary>
 public static class TestServer
 {
