@@ -21,7 +21,6 @@ namespace DiscoFramework
                 Event newEvent = new Event();
                 foreach (KeyValuePair<string, ReceiverInfo> eventList in Events.GetStoredEvents())
                 {
-                    // --- 001 Add in the [if clause] to handle the user that has left.
                     if (eventList.Value.Disconnected)
                     {
                         List<Event> newList = new List<Event>();

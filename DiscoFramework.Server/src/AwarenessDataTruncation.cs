@@ -27,7 +27,6 @@ namespace DiscoFramework
                 semaphor.WaitOne();
                 foreach (KeyValuePair<string, ReceiverInfo> eventList in Events.GetStoredEvents())
                 {
-                    // --- 001 Add in the [if clause] to handle the user that has left.
                     if (eventList.Value.Disconnected)
                     {
                         List<Event> elists = eventList.Value.EventList;
@@ -73,7 +72,6 @@ namespace DiscoFramework
             {
                 foreach (KeyValuePair<string, ReceiverInfo> eventList in Events.GetStoredEvents())
                 {
-                    // --- 001 Add in the [if clause] to handle the user that has left.
                     if (eventList.Value.Disconnected && eventList.Key != "latecomer")
                     {
                         List<Event> newList = new List<Event>();
