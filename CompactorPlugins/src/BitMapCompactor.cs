@@ -29,8 +29,7 @@ namespace CompactorPlugins
             bitmap = new Bitmap(width, height);
             g = Graphics.FromImage(bitmap);
             g.Clear(Color.White);
-            TimeLine timeline = new TimeLine(startTime, endTime);
-            this.Timeline = timeline;
+            this.Timeline = new TimeLine(startTime, endTime);
         }
 
         public override Event AggregateToState(List<Event> events)

@@ -15,8 +15,7 @@ namespace CompactorPlugins
         public CharsChunkingCompactor(int startTime, int endTime)
         {
             this.Events = EventQueue.Instance;
-            TimeLine timeline = new TimeLine(startTime, endTime);
-            this.Timeline = timeline;
+            this.Timeline = new TimeLine(startTime, endTime);
         }
 
         public override Event Chunk(List<Event> events)

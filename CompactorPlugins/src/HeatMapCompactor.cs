@@ -169,8 +169,7 @@ namespace CompactorPlugins
         public HeatMap(int width, int height, int division, int startTime, int endTime)
         {
             this.Events = EventQueue.Instance;
-            TimeLine timeline = new TimeLine(startTime, endTime);
-            this.Timeline = timeline;
+            this.Timeline = new TimeLine(startTime, endTime);
             _width = width;
             _height = height;
             _division = division;

@@ -12,8 +12,7 @@ namespace CompactorPlugins
         public TelepointerAggregatingCompactor(int intervalSeconds, int startTime, int endTime)
         {
             this.Events = EventQueue.Instance;
-            TimeLine timeline = new TimeLine(startTime, endTime);
-            this.Timeline = timeline;
+            this.Timeline = new TimeLine(startTime, endTime);
             this.AggrgationInterval = intervalSeconds;
         }
 

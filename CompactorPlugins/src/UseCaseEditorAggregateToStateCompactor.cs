@@ -33,7 +33,6 @@ namespace CompactorPlugins
             index = -1;
             
             bool isFirstMovingMessage = true;
-            bool isFirstWritingMessage = true;
 
             foreach (Event ev in events)
             {

@@ -34,8 +34,7 @@ namespace DiscoFramework
         {
             Events = EventQueue.Instance;
             ThresoldTime = 20;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
         }
         /// <summary>
         /// Constructor to use when specifying start and end times along with a new ThresholdTime. 
@@ -47,8 +46,7 @@ namespace DiscoFramework
         {
             this.ThresoldTime = thresholdTime;
             Events = EventQueue.Instance;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
         }
         /// <summary>
         /// Constructor to use when instantiating from dynamic works set only for certain type of messages. 
@@ -60,8 +58,7 @@ namespace DiscoFramework
         {
             this.ThresoldTime = thresholdTime;
             Events = EventQueue.Instance;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
             MessageType = messageType;
         }
         /// <summary>
@@ -79,12 +76,9 @@ namespace DiscoFramework
                     //It is true that we loop through and find the final list
                     //after we have removed the events its sort of the over kill but
                     //its done to separate the search from remove operations
-                    int removedEventsCount = 0;
                     List<Event> listOfElements = eventList.Value.EventList;
                     //now add only those events which match the criteria
                     List<Event> matchingOnlyEvents = new List<Event>();
-                    // size is not used below.
-                    int size = eventList.Value.EventList.Count;
                     for (int i = 0; i < eventList.Value.EventList.Count; ++i)
                     {
                         if (i < eventList.Value.EventList.Count)
@@ -104,7 +98,6 @@ namespace DiscoFramework
                         TimeSpan delta = DateTime.Now.Subtract(matchingOnlyEvents[i].EventReceivedTime);
                         if (delta.TotalSeconds > ThresoldTime)
                         {
-                            removedEventsCount++;
                             listOfElements.Remove(matchingOnlyEvents[i]);
                         }
                         else

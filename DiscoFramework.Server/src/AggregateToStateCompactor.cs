@@ -26,9 +26,6 @@ namespace DiscoFramework
                         List<Event> newList = new List<Event>();
                         List<Event> elists = eventList.Value.EventList;
                         List<Event> before = new List<Event>(elists);
-                        int size = eventList.Value.EventList.Count;
-                        Event toReturn = null;
-                        int first = eventList.Value.EventList.Count;
                         for (int i = 0; i < elists.Count; ++i)
                         {
                             Event element = elists[i];
@@ -45,8 +42,6 @@ namespace DiscoFramework
                         }
                         if (newList.Count > 0)
                         {
-                            int max = elists.Count;
-                            int index = 0;
                             try
                             {
                                 newEvent = AggregateToState(newList);

@@ -28,8 +28,7 @@ namespace DiscoFramework
         {
             Events = EventQueue.Instance;
             ThresoldCount = Tcount;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
         }
         /// <summary>
         /// Keeps only the last ThresoldCount events for each receiver and drops the earlier ones.

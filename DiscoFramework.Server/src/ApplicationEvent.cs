@@ -62,12 +62,7 @@ namespace DiscoFramework
         {
             // Timestamp is parsed here, so an event whose timestamp was never set throws even with
             // a sequence number.
-            Object myTimestamp = this.Timestamp;
-            String result = "";
-            if (true)
-            {
-                result = this.MessageTypeTag + "," + this.Timestamp.ToBinary();
-            }
+            String result = this.MessageTypeTag + "," + this.Timestamp.ToBinary();
 
             if (this.SequenceNumber != -1)
             {

@@ -13,8 +13,7 @@ namespace DiscoFramework
         public AwarenessDataTruncation(int startTime, int endTime)
         {
             Events = EventQueue.Instance;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
         }
         /// <summary>
         /// Drops every awareness event queued for a receiver marked Disconnected; connected

@@ -70,12 +70,7 @@ namespace DiscoFramework
         {
             // Reading Timestamp throws when it was never set, even when the sequence number
             // replaces it.
-            Object myTimestamp = this.Timestamp;
-            String result = "";
-            if (true)
-            {
-                result = this.MessageTypeTag + "," + this.Timestamp.ToBinary();
-            }
+            String result = this.MessageTypeTag + "," + this.Timestamp.ToBinary();
 
             if (this.SequenceNumber != -1)
             {

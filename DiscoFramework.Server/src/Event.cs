@@ -28,11 +28,6 @@ namespace DiscoFramework
         public long GetSize()
         {
             long sizeInBytes = 0;
-            if (this.Message.Contains("AggregateToState"))
-            {
-                int x = 0;
-                x++;
-            }
             sizeInBytes += this.Message.Length;
             sizeInBytes += 4;
             if (_senderName != null)

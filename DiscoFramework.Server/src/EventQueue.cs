@@ -135,7 +135,7 @@ namespace DiscoFramework
                                 // The list can shrink between reading Count and copying. This
                                 // check stops the copy at the current end.
                                 if (k < rcvInfo.Value.EventList.Count)
-                                    TmplstEvt.Add(rcvInfo.Value.EventList[k] as Event);
+                                    TmplstEvt.Add(rcvInfo.Value.EventList[k]);
                             }
                             // The sums below walk the snapshot, so they count what it holds.
                             len = TmplstEvt.Count;

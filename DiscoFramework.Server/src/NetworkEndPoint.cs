@@ -188,11 +188,11 @@ namespace DiscoFramework
                 int index = IndexOfClient(clientName);
                 if (index != -1)
                 {
-                    string RemoveClient = ((ClientManager)ClientManagerList.Instance.getClientManagerList()[index]).ClientName;
+                    string RemoveClient = ClientManagerList.Instance.getClientManagerList()[index].ClientName;
                     //making client list structure to send to the remaining clients as part of protocol
                     Command cmd1 = new Command(CommandType.ClientLogOffInform, IPAddress.Broadcast);
                     cmd1.SenderName = RemoveClient;
-                    cmd1.SenderIP = ((ClientManager)ClientManagerList.Instance.getClientManagerList()[index]).IP;
+                    cmd1.SenderIP = ClientManagerList.Instance.getClientManagerList()[index].IP;
                     BroadCastCommand(cmd1);
                     ClientManagerList.Instance.getClientManagerList().RemoveAt(index);
                     return true;

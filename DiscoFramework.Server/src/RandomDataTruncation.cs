@@ -22,8 +22,7 @@ namespace DiscoFramework
         public RandomDataTruncation(int startTime, int endTime)
         {
             Events = EventQueue.Instance;
-            TimeLine tm = new TimeLine(startTime, endTime);
-            Timeline = tm;
+            Timeline = new TimeLine(startTime, endTime);
         }
         /// <summary>
         /// Overriden compact to house the definition of how the actual compacting is done. 
@@ -35,7 +34,7 @@ namespace DiscoFramework
                 semaphor.WaitOne();
                 foreach (KeyValuePair<string, ReceiverInfo> eventList in Events.GetStoredEvents())
                 {
-                    int startIndex = 10, endIndex = -1, divideFactor = 4;
+                    int endIndex = -1, divideFactor = 4;
                     List<Event> listOfElements = eventList.Value.EventList;
                     // A queue too short for four slices is left as it is.
                     if (listOfElements.Count < divideFactor)
