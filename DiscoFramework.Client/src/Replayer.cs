@@ -105,8 +105,7 @@ namespace DiscoFramework
             {
                 if (e.Message.Contains("^"))
                 {
-                    int index = EventQueue.Instance.getStoredEvents().IndexOf(e);
-                    return index;
+                    return EventQueue.Instance.getStoredEvents().IndexOf(e);
                 }
             }
             return -1;

@@ -142,9 +142,6 @@ namespace DiscoFramework
                     {
                         if(eventstoreplay[counter].MessageTypeTag != null && counter >= this.StartIndex)
                         {
-                            DateTime time1 = DateTime.Now;
-
-                            TimeSpan current = TimeSpan.Zero;
                             TimeSpan intervalspan = TimeSpan.Zero;
                             if(eventstoreplay[counter].MessageTypeTag != null)
                             {                         
@@ -155,15 +152,9 @@ namespace DiscoFramework
                                 // With no previous event, the event is compared with its own
                                 // timestamp, so the gap is zero and there is no wait.
                                 DateTime olddatetime = olderev != null ? olderev.Timestamp : newerev.Timestamp;
-                                olddatetime.Add(current);
                                 DateTime newdatetime = newerev.Timestamp;
-                                newdatetime.Add(current);
                                 TimeSpan diff = newdatetime.Subtract(olddatetime);
                                 intervalspan = new TimeSpan(diff.Ticks / 2);
-                                //just to make it run in case we have negative timestamps
-                                double interv = intervalspan.TotalMilliseconds;
-                                if(interv < 0)
-                                    interv = -1 * interv;
 
                                 // A zero or negative gap gives no wait. The event has already been
                                 // raised before this sleep.
@@ -215,7 +206,6 @@ namespace DiscoFramework
             int counter = 0;
 
             List<string> data = new List<string>();
-            List<string> data1 = new List<string>();
             if(copyofevents.Count > 0)
             {
                 // If the first message contains '^', its text after the first '^' and then after

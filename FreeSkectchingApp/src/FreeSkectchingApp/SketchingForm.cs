@@ -254,8 +254,7 @@ namespace FreeSkectchingApp
                 {
                     // Data1 holds a Base64-encoded image; invalid Base64 throws FormatException,
                     // which only the outer catch handles.
-                    string x = re.ReceivedEvent.Data1;
-                    byte[] byteBuffer = Convert.FromBase64String(x);
+                    byte[] byteBuffer = Convert.FromBase64String(re.ReceivedEvent.Data1);
                     System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(byteBuffer, true);
 
                     try
@@ -279,7 +278,7 @@ namespace FreeSkectchingApp
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -391,8 +390,6 @@ namespace FreeSkectchingApp
                 {
                     foreach (var o in _Sketches.Sketches)
                     {
-                        int count = o.Value.Count;
-
                         for (int i = 0; i < o.Value.Count; i++)
                         {
                             // Exceptions here, for example if a background event changes a list during
@@ -402,7 +399,7 @@ namespace FreeSkectchingApp
                     }
                 }
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
@@ -462,7 +459,7 @@ namespace FreeSkectchingApp
 
                 }
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
