@@ -45,14 +45,12 @@ namespace CompactorPlugins
 
                     if (ev.MessageTypeTag.Contains("DrawingSketch"))
                     {
-                        // Data1..Data4 are the start and end points of a line, not a width and
-                        // height.
                         int xStartingPosition = System.Convert.ToInt32(ev.Data1);
                         int yStartingPosition = System.Convert.ToInt32(ev.Data2);
-                        int wigthPosition = System.Convert.ToInt32(ev.Data3);
-                        int heigthPosition = System.Convert.ToInt32(ev.Data4);
+                        int xEndingPosition = System.Convert.ToInt32(ev.Data3);
+                        int yEndingPosition = System.Convert.ToInt32(ev.Data4);
                         using (Pen pen = new Pen(Color.Blue))
-                            g.DrawLine(pen, xStartingPosition, yStartingPosition, wigthPosition, heigthPosition);
+                            g.DrawLine(pen, xStartingPosition, yStartingPosition, xEndingPosition, yEndingPosition);
                     }
                 }
               
@@ -62,11 +60,11 @@ namespace CompactorPlugins
                 MemoryStream ms = new MemoryStream();
                 bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                 byte[] byteImage = ms.ToArray();
-                string SigBase64 = Convert.ToBase64String(byteImage);
+                string imageBase64 = Convert.ToBase64String(byteImage);
 
                 // Format "AggregateToState,<binary timestamp>,<base64 png>"; any failure,
                 // including an empty list, returns an event with none of these set.
-                aggregateEvent.Message = "AggregateToState," + DateTime.Now.ToBinary() + "," + SigBase64;
+                aggregateEvent.Message = "AggregateToState," + DateTime.Now.ToBinary() + "," + imageBase64;
                 aggregateEvent.SenderIP = events[events.Count - 1].SenderIP;
                 aggregateEvent.SenderName = events[events.Count - 1].SenderName;
                 aggregateEvent.EventReceivedTime = events[events.Count - 1].EventReceivedTime;

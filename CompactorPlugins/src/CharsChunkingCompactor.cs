@@ -22,7 +22,7 @@ namespace CompactorPlugins
         {
             Event chunkedEvent = new Event();
 
-            StringBuilder sbBrain = new StringBuilder();
+            StringBuilder rebuiltText = new StringBuilder();
             try
             {
                 foreach (Event ev in events)
@@ -35,17 +35,17 @@ namespace CompactorPlugins
                     if (applicationEvents.MessageTypeTag.Contains("backspace"))
                     {
                         // Backspace
-                        sbBrain.Remove(index, sbBrain.Length - index);
+                        rebuiltText.Remove(index, rebuiltText.Length - index);
                     }
-                    else if (index >= sbBrain.Length)
+                    else if (index >= rebuiltText.Length)
                     {
                         // Append
-                        sbBrain.Append(applicationEvents.Data1);
+                        rebuiltText.Append(applicationEvents.Data1);
                     }
                     else
                     {
                         // Insert
-                        sbBrain.Insert(index, applicationEvents.Data1);
+                        rebuiltText.Insert(index, applicationEvents.Data1);
                     }
                 }
             }
@@ -53,12 +53,12 @@ namespace CompactorPlugins
             {
             }
 
-            ApplicationEvent chunkedEven = new ApplicationEvent();
-            chunkedEven.MessageTypeTag = "ChunkedMessage";
-            chunkedEven.Timestamp = DateTime.Now;
-            chunkedEven.Data1 = sbBrain.ToString();
-            chunkedEvent.Message = chunkedEven.ToString();
-            sbBrain.Remove(0, sbBrain.Length);
+            ApplicationEvent chunkedApplicationEvent = new ApplicationEvent();
+            chunkedApplicationEvent.MessageTypeTag = "ChunkedMessage";
+            chunkedApplicationEvent.Timestamp = DateTime.Now;
+            chunkedApplicationEvent.Data1 = rebuiltText.ToString();
+            chunkedEvent.Message = chunkedApplicationEvent.ToString();
+            rebuiltText.Remove(0, rebuiltText.Length);
 
             // Sender, sequence number and receive time come from the first event, so the list must
             // not be empty or this throws.

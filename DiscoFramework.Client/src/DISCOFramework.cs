@@ -25,16 +25,16 @@ namespace DiscoFramework
         #endregion
         public StreamWriter FeedThrougWriter;
 
-        private bool _withMessagePassing;
+        private bool _withMessageStoring;
 
         /// <summary>
-        /// Backed by _withMessagePassing; only read in Initialization, so changing it afterwards
+        /// Backed by _withMessageStoring; only read in Initialization, so changing it afterwards
         /// has no effect on the reconnection manager.
         /// </summary>
         public bool WithMessageStoring
         {
-            get { return _withMessagePassing; }
-            set { _withMessagePassing = value; }
+            get { return _withMessageStoring; }
+            set { _withMessageStoring = value; }
         }
 
         public Replayer ReplayerObj

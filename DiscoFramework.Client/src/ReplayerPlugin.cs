@@ -133,9 +133,9 @@ namespace DiscoFramework
                     // previous event for timing.
                     if(eventstoreplay[counter].MessageTypeTag != null && counter < this.StartIndex)
                     {
-                        ReplayEventArgs replayingEventArgs1 = new ReplayEventArgs();
-                        replayingEventArgs1.ReceivedEvent = eventstoreplay[counter];
-                        OnReplayEvent(this, replayingEventArgs1);
+                        ReplayEventArgs replayingEventArgs = new ReplayEventArgs();
+                        replayingEventArgs.ReceivedEvent = eventstoreplay[counter];
+                        OnReplayEvent(this, replayingEventArgs);
                         olderev = eventstoreplay[counter];
                     }
                     else
@@ -146,9 +146,9 @@ namespace DiscoFramework
                             if(eventstoreplay[counter].MessageTypeTag != null)
                             {                         
                                 ApplicationEvent newerev = eventstoreplay[counter];
-                                ReplayEventArgs replayingEventArgs1 = new ReplayEventArgs();
-                                replayingEventArgs1.ReceivedEvent = newerev;
-                                OnReplayEvent(this, replayingEventArgs1);
+                                ReplayEventArgs replayingEventArgs = new ReplayEventArgs();
+                                replayingEventArgs.ReceivedEvent = newerev;
+                                OnReplayEvent(this, replayingEventArgs);
                                 // With no previous event, the event is compared with its own
                                 // timestamp, so the gap is zero and there is no wait.
                                 DateTime olddatetime = olderev != null ? olderev.Timestamp : newerev.Timestamp;
@@ -241,15 +241,15 @@ namespace DiscoFramework
                 // Empty pieces, such as one left by a trailing '|', are skipped.
                 if(data[i] != "")
                 {
-                    ReplayEventArgs replayingEventArgs2 = new ReplayEventArgs();
+                    ReplayEventArgs replayingEventArgs = new ReplayEventArgs();
 
-                    ApplicationEvent tomorrowevent = DISCOFramework.Instance.FormingDiscoEventFromMetaData(data[i], false);
+                    ApplicationEvent replayedEvent = DISCOFramework.Instance.FormingDiscoEventFromMetaData(data[i], false);
                     // Each event gets its sender name from its own piece, taken before its first
                     // '&'. In the example above, the events get "a" and "b".
-                    tomorrowevent.SenderName = data[i].Split('&')[0];
-                    replayingEventArgs2.ReceivedEvent = tomorrowevent;
+                    replayedEvent.SenderName = data[i].Split('&')[0];
+                    replayingEventArgs.ReceivedEvent = replayedEvent;
                     
-                    OnReplayEvent(this, replayingEventArgs2);
+                    OnReplayEvent(this, replayingEventArgs);
                 }
 
             }

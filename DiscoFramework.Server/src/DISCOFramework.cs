@@ -40,10 +40,10 @@ namespace DiscoFramework
 
         public bool WithMessageStoring
         {
-            get{return _withMessagePassing;}
-            set{_withMessagePassing = value;}
+            get{return _withMessageStoring;}
+            set{_withMessageStoring = value;}
         }
-        bool _withMessagePassing;
+        bool _withMessageStoring;
 
         public bool LateComerAccomodated
         {

@@ -150,14 +150,14 @@ namespace DiscoFramework
 
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    if (epcn.Message.Contains("AggregateToState"))
+                                    Event ev = TmplstEvt[i];
+                                    if (ev.Message.Contains("AggregateToState"))
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                     else
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                 }
 
@@ -174,14 +174,14 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    if (epcn.Message.Contains("AggregateToState"))
+                                    Event ev = TmplstEvt[i];
+                                    if (ev.Message.Contains("AggregateToState"))
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                     else
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                 }
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
@@ -196,8 +196,8 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    EventQueueSize += epcn.GetSize();
+                                    Event ev = TmplstEvt[i];
+                                    EventQueueSize += ev.GetSize();
                                 }
 
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
@@ -211,8 +211,8 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    EventQueueSize += epcn.GetSize();
+                                    Event ev = TmplstEvt[i];
+                                    EventQueueSize += ev.GetSize();
                                 }
 
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
@@ -229,8 +229,8 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    EventQueueSize += epcn.GetSize();
+                                    Event ev = TmplstEvt[i];
+                                    EventQueueSize += ev.GetSize();
                                 }
 
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
@@ -247,8 +247,8 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    EventQueueSize += epcn.GetSize();
+                                    Event ev = TmplstEvt[i];
+                                    EventQueueSize += ev.GetSize();
                                 }
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
                                 DISCOFramework.Instance.QueueLengthWriter.Flush();
@@ -261,14 +261,14 @@ namespace DiscoFramework
                                 EventQueueSize = 0;
                                 for (int i = 0; i < len; i++)
                                 {
-                                    Event epcn = TmplstEvt[i];
-                                    if (epcn.Message.Contains("AggregateToState"))
+                                    Event ev = TmplstEvt[i];
+                                    if (ev.Message.Contains("AggregateToState"))
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                     else
                                     {
-                                        EventQueueSize += epcn.GetSize();
+                                        EventQueueSize += ev.GetSize();
                                     }
                                 }
                                 DISCOFramework.Instance.QueueLengthWriter.WriteLine(DiscPeriod + "min Memory size long:" + EventQueueSize + " QueueLength:" + len);
@@ -573,20 +573,20 @@ namespace DiscoFramework
                 ReceiverInfo rcvinfo = _event_Queue[senderName];
                 if (rcvinfo.EventList.Count > 0)
                 {
-                    List<Event> lopa_ = rcvinfo.EventList;
-                    List<Event> lopa = new List<Event>();
-                    foreach (var ling in lopa_)
+                    List<Event> storedEvents = rcvinfo.EventList;
+                    List<Event> copyOfEvents = new List<Event>();
+                    foreach (var ev in storedEvents)
                     {
-                        lopa.Add(ling);
+                        copyOfEvents.Add(ev);
                     }
-                    foreach (Event epcn in lopa)
+                    foreach (Event ev in copyOfEvents)
                     {
-                        if (epcn.SequenceNumber <= sn)
+                        if (ev.SequenceNumber <= sn)
                         {
-                            lopa_.Remove(epcn);
+                            storedEvents.Remove(ev);
                         }
                     }
-                    lopa.Clear();
+                    copyOfEvents.Clear();
                 }
                 semaphor.Release();
             }
